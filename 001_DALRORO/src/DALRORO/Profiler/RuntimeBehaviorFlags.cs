@@ -1,0 +1,13 @@
+namespace DALRORO.Profiler
+{
+    using System;
+
+    /// <summary>
+    /// Bit flags; further features need distinct powers of two to combine.
+    /// </summary>
+    [Flags]
+    public enum RuntimeBehaviorFlags
+    {
+        FeatureEnabledStatistics = 0x01
+    }
+}

@@ -1,0 +1,14 @@
+namespace DALRORO.Utility.Logging
+{
+	enum LogLevel
+	{
+		Trace = 0,
+		Info,
+		Warning,
+		Error,
+		Off
+	}
+
+	delegate void LogEventHandler(LogLevel level,
+		string message);
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Globalization;
+
+namespace DALRORO.Utility.SimpleHttpServer.Helpers
+{
+    internal static class DateFormatter
+    {
+        public static string FormatRFC1123Date(DateTime t)
+        {
+            string ret = t.ToString("r", CultureInfo.InvariantCulture);
+            return ret;
+        }
+    }
+}
