@@ -138,6 +138,12 @@ namespace DALRORO.Utility.SimpleHttpServer
         {
             lock (this)
             {
+                // Released and cleared before the listener stops, so the failing accept leaves
+                // its loop without calling the handler, and a new Start finds neither set.
+                IHttpServerHandler handler = m_handler;
+                m_handler = null;
+                bool wasRunning = IsRunning;
+                IsRunning = false;
                 if (m_server != null)
                 {
 					try
@@ -153,13 +159,10 @@ namespace DALRORO.Utility.SimpleHttpServer
 					m_server = null;
                 }
 
-                if (IsRunning)
+                if (wasRunning)
                 {
-                    IsRunning = false;
-                    m_handler.OnHttpServerStop("Server stopped");
+                    handler.OnHttpServerStop("Server stopped");
                 }
-
-                m_handler = null;
             }
         }
 
