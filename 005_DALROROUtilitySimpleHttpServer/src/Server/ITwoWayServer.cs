@@ -1,0 +1,30 @@
+using DALRORO.Utility.SimpleHttpServer.Helpers;
+
+namespace DALRORO.Utility.SimpleHttpServer.Server
+{
+    /// <summary>
+    /// HTTP server that hands pushed content to the clients that wait on a URL.
+    /// </summary>
+    internal interface ITwoWayServer
+    {
+        void Start(IHttpTwoWayServerHandler handler, int listenPort);
+
+        void Stop();
+
+        bool IsRunning { get; }
+
+        /// <summary>
+        /// Milliseconds a request for a pushed URL waits before getting 408.
+        /// </summary>
+        int PushTimeout { get; set; }
+
+        /// <summary>
+        /// From now on requests to url wait for pushed content.
+        /// </summary>
+        void StartPush(string url);
+
+        void Push(string url, string contentType, byte[] content);
+
+        void Push(string url, string contentType, byte[] content, PushCompletedHandler completed, object context);
+    }
+}
