@@ -9,7 +9,7 @@ using DALRORO.Utility;
 using DALRORO.Utility.Logging;
 using DALRORO.Profiler.Common;
 using DALRORO.Profiler.Config;
-using DALRORO.Profiler.Config.Naming;
+using static DALRORO.Profiler.Config.Naming;
 
 namespace DALRORO.Profiler {
 	/// <summary>

@@ -1,5 +1,4 @@
 using DALRORO.AssemblyInjector.Engine.Common;
-using DALRORO.Context.Win32;
 using DALRORO.Profiler;
 using DALRORO.Profiler.Config;
 using System;

@@ -1,4 +1,3 @@
-using DALRORO.Context.Win32;
 using DALRORO.Profiler.RemoteControl;
 using System.Windows;
 using System.Net.Sockets;

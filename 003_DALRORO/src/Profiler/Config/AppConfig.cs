@@ -24,6 +24,7 @@ namespace DALRORO.Profiler.Config
 		Off,
 		Errors, 
 		All,
+		Remote,
 	}
 
 	/// <summary>
