@@ -29,6 +29,10 @@ namespace DALRORO.Profiler.RemoteControl {
 		#region IRemoteControl Members
 
 		void IRemoteControl.Start() {
+			// Stop drops the client, so a start after a stop observes with a new one.
+			if (m_client == null) {
+				m_client = new TwoWayClient();
+			}
 			m_client.Address = new HttpAddress(ServerHost, ServerPort);
 			m_client.ObserveUrlEvent += OnObserveUrlEvent;
 			m_client.AddUrlObserver("/observe-profiler");
