@@ -7,7 +7,6 @@ namespace DALRORO.Profiler
   using System.Reflection;
   using System.Text;
   using System.Threading;
-  using System.Windows.Threading;
 
   using DALRORO.Profiler.Common;
   using DALRORO.Profiler.Config;
