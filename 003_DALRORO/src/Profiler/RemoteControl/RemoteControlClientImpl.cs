@@ -113,6 +113,11 @@ namespace DALRORO.Profiler.RemoteControl
 
         void IRemoteControl.Start()
         {
+            // Stop drops the client, so a start after a stop observes with a new one.
+            if (m_client == null)
+            {
+                m_client = new TwoWayClient();
+            }
             m_client.Address = new HttpAddress(ServerHost, ServerPort);
             m_client.ObserveUrlEvent += new EventHandler<ObserveUrlEventArgs>(OnObserveUrlEvent);
             m_client.AddUrlObserver("/observe-profiler");
