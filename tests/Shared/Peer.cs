@@ -20,13 +20,24 @@ namespace DALRORO.Tests
     class Peer : IHttpTwoWayServerHandler
     {
         public static readonly Peer Instance = new Peer();
+
+        /// <summary>
+        /// The peer listens before any test lets the runtime start its client.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Start()
+        {
+            Instance.m_server.StartPush("/observe-profiler");
+        }
         readonly peer::DALRORO.Utility.SimpleHttpServer.TwoWayServer.TwoWayServer m_server = new peer::DALRORO.Utility.SimpleHttpServer.TwoWayServer.TwoWayServer();
         readonly List<string> m_posted = new List<string>();
 
         Peer()
         {
-            m_server.Start(this, 45152);
-            m_server.StartPush("/observe-profiler");
+            // Long polls end within 2 s, so a stopped client's poll frees its connection soon
+            // (the 003 client shares two connections per server between polls and posts).
+            m_server.PushTimeout = 2000;
+            m_server.Start(this, RuntimeConfig.Instance.ServerControlPort);
         }
 
         public string[] Posted()

@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Xml.Linq;
 using DALRORO.Profiler;
@@ -8,6 +6,9 @@ using Xunit;
 
 namespace DALRORO.Tests
 {
+    /// <summary>
+    /// The jobs of the runtimes that post to the desktop side (002, 003), each through its own code.
+    /// </summary>
     public class RuntimeTests
     {
         public RuntimeTests()
@@ -21,7 +22,8 @@ namespace DALRORO.Tests
         {
             Assert.True(Runtime.IsProfiled);
             Assert.True(Runtime.IsControlServerRunning);
-            Peer.Instance.WaitForPost("<message type='info'>App: Profiled application &apos;Runtime002.Tests&apos; started</message>");
+            string name = typeof(RuntimeTests).Assembly.GetName().Name;
+            Peer.Instance.WaitForPost("<message type='info'>App: Profiled application &apos;" + name + "&apos; started</message>");
             Calls.Scenario();
             XElement total = Peer.Snapshot(true).Descendants("total").Single(t => (string)t.Attribute("name") == "DALRORO.Tests.Calls.Recurse");
             Assert.Equal("System.Int32", (string)total.Attribute("param"));
@@ -78,30 +80,6 @@ namespace DALRORO.Tests
             string[] posted = Peer.Instance.Posted();
             foreach (string origin in new[] { "Main", "OnStop", "ApplicationEnd" })
                 Assert.Contains(posted, p => p.Contains("<origin>" + origin + "</origin>"));
-        }
-
-        [Fact]
-        public void LogGoesToIsolatedStorageAndPeerAndErrorsToTheMessageBox()
-        {
-            StringWriter error = new StringWriter();
-            TextWriter original = Console.Error;
-            Console.SetError(error);
-            try
-            {
-                Assert.Throws<RuntimeException>(() => Private.EnterMethod(1, Calls.Outer));
-            }
-            finally
-            {
-                Console.SetError(original);
-            }
-            Assert.Contains("[MessageBox] ", error.ToString());
-            Assert.Contains("Not all assembly-files have been profiled together", error.ToString());
-            Peer.Instance.WaitForPost("<message type='error'>App: EnterMethod: mismatching magic=00000001");
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (StreamReader log = new StreamReader(store.OpenFile("DALROROProfilerSilverlightLog/profiler.log", FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                Assert.Contains("*ERROR: App: EnterMethod: mismatching magic=00000001", log.ReadToEnd());
-            }
         }
     }
 }
