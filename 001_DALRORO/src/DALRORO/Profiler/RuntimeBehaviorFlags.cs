@@ -8,6 +8,7 @@ namespace DALRORO.Profiler
     [Flags]
     public enum RuntimeBehaviorFlags
     {
+        None = 0x00,
         FeatureEnabledStatistics = 0x01
     }
 }

@@ -18,7 +18,7 @@ namespace DALRORO.Profiler.Config
     /// Distinct from LogLevel in the logging code; this is the level the runtime module is
     /// configured with.
     /// </summary>
-    public enum RuntimeLogLevel { Off, Errors, All }
+    public enum RuntimeLogLevel { Off, Errors, All, Remote }
 
     public interface IAppConfig
     {
