@@ -6,6 +6,9 @@ using Xunit;
 
 namespace DALRORO.Tests
 {
+    /// <summary>
+    /// The AppConfig of 001 and of 002, each with 002's setting lists.
+    /// </summary>
     public class ConfigTests
     {
         [Fact]
@@ -15,7 +18,7 @@ namespace DALRORO.Tests
             AppConfig.Sanitize(old);
             Assert.Equal("$(AppDir)", old.OutputFolder);
             Assert.Equal(RuntimeConfig.Instance.ReportFolderNetFull, old.ReportFolderNetFull);
-            Assert.Equal(45152, old.ServerControlPort);
+            Assert.Equal(RuntimeConfig.Instance.ServerControlPort, old.ServerControlPort);
             Assert.Equal("host", old.ServerControlHost);
 
             AppConfig version1 = new AppConfig { Version = 1, OutputFolder = "$(AppDir)-Profiled", ServerControlHost = "host" };
