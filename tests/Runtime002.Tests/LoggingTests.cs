@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using DALRORO.Profiler;
@@ -16,19 +15,9 @@ namespace DALRORO.Tests
         [Fact]
         public void LogGoesToIsolatedStorageAndPeerAndErrorsToTheMessageBox()
         {
-            StringWriter error = new StringWriter();
-            TextWriter original = Console.Error;
-            Console.SetError(error);
-            try
-            {
-                Assert.Throws<RuntimeException>(() => Private.EnterMethod(1, Calls.Outer));
-            }
-            finally
-            {
-                Console.SetError(original);
-            }
-            Assert.Contains("[MessageBox] ", error.ToString());
-            Assert.Contains("Not all assembly-files have been profiled together", error.ToString());
+            string error = Peer.StandardError(written => Assert.Throws<RuntimeException>(() => Private.EnterMethod(1, Calls.Outer)));
+            Assert.Contains("[MessageBox] ", error);
+            Assert.Contains("Not all assembly-files have been profiled together", error);
             Peer.Instance.WaitForPost("<message type='error'>App: EnterMethod: mismatching magic=00000001");
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             using (StreamReader log = new StreamReader(store.OpenFile("DALROROProfilerSilverlightLog/profiler.log", FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using DALRORO.Profiler;
 using Xunit;
 
@@ -15,22 +13,15 @@ namespace DALRORO.Tests
         [Fact]
         public void MessagesArePostedAndWarningsAndErrorsReachTheMessageBox()
         {
-            StringWriter error = new StringWriter();
-            TextWriter original = Console.Error;
-            Console.SetError(TextWriter.Synchronized(error));
-            try
+            string error = Peer.StandardError(written =>
             {
                 Peer.Instance.Command("<bogus/>", "<message type='warning'>App: Unknown remote command: &apos;&lt;bogus/&gt;&apos;</message>");
                 Assert.Throws<RuntimeException>(() => Private.EnterMethod(1, Calls.Outer));
-                Calls.WaitFor(() => error.ToString().Contains("[WARN]: App: Unknown remote command: '<bogus/>'"));
-            }
-            finally
-            {
-                Console.SetError(original);
-            }
-            Assert.Contains("[MessageBox] ", error.ToString());
-            Assert.Contains("*ERROR: App: EnterMethod: mismatching magic=00000001", error.ToString());
-            Assert.DoesNotContain("[info]", error.ToString());
+                Calls.WaitFor(() => written.ToString().Contains("[WARN]: App: Unknown remote command: '<bogus/>'"));
+            });
+            Assert.Contains("[MessageBox] ", error);
+            Assert.Contains("*ERROR: App: EnterMethod: mismatching magic=00000001", error);
+            Assert.DoesNotContain("[info]", error);
             Peer.Instance.WaitForPost("<message type='error'>App: EnterMethod: mismatching magic=00000001");
             Peer.Instance.WaitForPost("<message type='info'>App: InitRuntimeModule completed</message>");
         }

@@ -1,6 +1,7 @@
 extern alias peer;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -74,6 +75,25 @@ namespace DALRORO.Tests
                 {
                 }
             }
+        }
+
+        /// <summary>
+        /// What the MessageBox stand-in and others write to standard error while action runs.
+        /// </summary>
+        public static string StandardError(Action<StringWriter> action)
+        {
+            StringWriter error = new StringWriter();
+            TextWriter original = Console.Error;
+            Console.SetError(TextWriter.Synchronized(error));
+            try
+            {
+                action(error);
+            }
+            finally
+            {
+                Console.SetError(original);
+            }
+            return error.ToString();
         }
 
         public static XDocument Snapshot(bool clear)
