@@ -7,12 +7,6 @@ namespace DALRORO.Utility.SimpleHttpServer.Server
     /// </summary>
     internal interface ITwoWayServer
     {
-        void Start(IHttpTwoWayServerHandler handler, int listenPort);
-
-        void Stop();
-
-        bool IsRunning { get; }
-
         /// <summary>
         /// Milliseconds a request for a pushed URL waits before getting 408.
         /// </summary>
