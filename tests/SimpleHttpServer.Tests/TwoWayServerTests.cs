@@ -20,9 +20,14 @@ namespace DALRORO.Tests
     /// </summary>
     class RecordingHandler : IHttpTwoWayServerHandler
     {
-        public readonly List<string> Events = new List<string>();
+        readonly List<string> m_events = new List<string>();
 
-        void Record(string e) { lock (Events) Events.Add(e); }
+        /// <summary>
+        /// A copy: session threads keep recording while a test reads.
+        /// </summary>
+        public List<string> Events { get { lock (m_events) return new List<string>(m_events); } }
+
+        void Record(string e) { lock (m_events) m_events.Add(e); }
         public void OnHttpServerStart(bool ok, string message) { Record("start " + ok); }
         public void OnHttpServerStop(string message) { Record("stop"); }
         public void OnHttpServerError(string message) { Record("error"); }
@@ -88,8 +93,10 @@ namespace DALRORO.Tests
                 Assert.Contains("Content-Type:text/xml\r\n", response);
                 Assert.EndsWith("\r\n\r\n<takesnapshot/>", response);
             }
-            Thread.Sleep(200);
             Assert.Equal(new[] { true, true }, completed);
+            // Sessions report their stop after closing, which may come after the client's read.
+            for (int i = 0; i < 50 && m_handler.Events.FindAll(e => e == "session stop").Count < 2; i++)
+                Thread.Sleep(100);
             Assert.Equal(2, m_handler.Events.FindAll(e => e == "session stop").Count);
         }
 
