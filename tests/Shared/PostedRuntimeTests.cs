@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using DALRORO.Profiler;
 using Xunit;
@@ -80,6 +82,44 @@ namespace DALRORO.Tests
             string[] posted = Peer.Instance.Posted();
             foreach (string origin in new[] { "Main", "OnStop", "ApplicationEnd" })
                 Assert.Contains(posted, p => p.Contains("<origin>" + origin + "</origin>"));
+        }
+
+        [Fact]
+        public void MessagesOfOtherThreadsPassWhileOneThreadIsLogging()
+        {
+            BlockingWriter messageBox = new BlockingWriter();
+            TextWriter original = Console.Error;
+            Console.SetError(messageBox);
+            // This thread's error stays inside its log event, held by the MessageBox stand-in.
+            Thread error = new Thread(() => { try { Private.EnterMethod(1, Calls.Outer); } catch (RuntimeException) { } });
+            try
+            {
+                error.Start();
+                Assert.True(messageBox.Entered.WaitOne(5000));
+                int before = Peer.Instance.Posted().Length;
+                Runtime.ClearProfileSnapshot();
+                Peer.Instance.WaitForPost("App: ClearProfileSnapshot begin", before);
+            }
+            finally
+            {
+                messageBox.Release.Set();
+                error.Join();
+                Console.SetError(original);
+            }
+        }
+
+        /// <summary>
+        /// Holds the threads that write a line to it until released.
+        /// </summary>
+        class BlockingWriter : StringWriter
+        {
+            public readonly ManualResetEvent Entered = new ManualResetEvent(false), Release = new ManualResetEvent(false);
+
+            public override void WriteLine(string value)
+            {
+                Entered.Set();
+                Release.WaitOne();
+            }
         }
     }
 }

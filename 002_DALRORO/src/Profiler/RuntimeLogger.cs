@@ -36,10 +36,9 @@ namespace DALRORO.Profiler
             {
                 lock (s_LogEventLock)
                 {
-                    // This guard drops log calls made while a log event is running, because
+                    // This guard drops log calls made while this thread runs a log event, because
                     // writing or posting can itself log and would otherwise recurse without end.
-                    // It is a single static flag, so entries from other threads are also dropped
-                    // during that time.
+                    // The flag is per thread, so entries from other threads still get through.
                     if (m_InsideLogEvent)
                         return;
 
@@ -211,7 +210,8 @@ namespace DALRORO.Profiler
         /// Lock for checking and setting the log-event re-entry flag.
         /// </summary>
         private static object s_LogEventLock = new object();
-        private static bool m_InsideLogEvent = false;
+        [ThreadStatic]
+        private static bool m_InsideLogEvent;
         private static bool m_IsInitialized = false;
         private static object m_IsInitializedLock = new object();
         #endregion

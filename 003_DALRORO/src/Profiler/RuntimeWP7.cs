@@ -456,7 +456,9 @@ namespace DALRORO.Profiler
     public static Utility.Logging.Logger Log = LogManager.Instance.CreateLogger("App");
 
     static Object s_LogEventLock = new object();
-    static bool m_InsideLogEvent = false;
+    // Per thread, so only this thread's own nested messages are dropped.
+    [ThreadStatic]
+    static bool m_InsideLogEvent;
 
     internal static void OnLogEvent(LogLevel level, string message)
     {
