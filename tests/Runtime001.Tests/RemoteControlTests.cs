@@ -33,7 +33,8 @@ namespace DALRORO.Tests
             {
                 try
                 {
-                    return new TcpClient("127.0.0.1", port);
+                    // A message that never comes fails the test instead of stopping the run.
+                    return new TcpClient("127.0.0.1", port) { ReceiveTimeout = 30000 };
                 }
                 catch (SocketException) when (i < 100)
                 {

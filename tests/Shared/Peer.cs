@@ -71,7 +71,7 @@ namespace DALRORO.Tests
                 {
                     return WaitForPost(text, before);
                 }
-                catch (Exception) when (i < 3)
+                catch (Exception) when (i < 5)
                 {
                 }
             }
