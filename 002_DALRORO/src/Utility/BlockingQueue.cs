@@ -63,9 +63,10 @@ namespace DALRORO.Utility
                     }
 
                 // The outer lock is held during the wait, so only one consumer waits at a time and
-                // callers are served in arrival order.
+                // callers are served in arrival order. The item is taken under the lock Enqueue holds.
                 if (m_waitEvent.WaitOne(timeout))
-                    return base.Dequeue();
+                    lock (m_waitEvent)
+                        return base.Dequeue();
                                
             }
             // On timeout this returns default(T), which cannot be told apart from a stored default

@@ -70,9 +70,10 @@ namespace DALRORO.Utility
                 // reference types cannot be told apart from a queued null.
                 if (m_waitEvent.WaitOne(timeout))
                 {
-                    // Base.Dequeue runs outside the lock on m_waitEvent; this relies on m_lock
-                    // keeping a single consumer.
-                    return base.Dequeue();
+                    // Base.Dequeue runs under the lock that Enqueue holds, so a producer can't
+                    // change the queue meanwhile.
+                    lock (m_waitEvent)
+                        return base.Dequeue();
                 }
 
                 return default(T);

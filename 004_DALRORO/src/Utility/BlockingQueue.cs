@@ -50,7 +50,8 @@ namespace DALRORO.Utility
 					return default(T);
 				}
 
-				return (T) base.Dequeue();
+				lock (m_waitEvent)
+					return (T) base.Dequeue();
 			}
 		}
 

@@ -45,7 +45,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
                 {
                     return default(T);
                 }
-                return (T)m_queue.Dequeue();
+                lock (m_waitEvent)
+                    return (T)m_queue.Dequeue();
             }
         }
 

@@ -65,9 +65,9 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
                 {
                     return default(T);
                 }
-                // Dequeues outside the inner lock, relying on the outer lock to keep other
-                // consumers out.
-                return m_queue.Dequeue();
+                // Dequeues under the lock Enqueue holds, so a producer can't change the queue meanwhile.
+                lock (m_waitEvent)
+                    return m_queue.Dequeue();
             }
         }
         public void Clear()

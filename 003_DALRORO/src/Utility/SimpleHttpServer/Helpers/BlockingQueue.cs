@@ -39,7 +39,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
 				if (!m_waitEvent.WaitOne(timeout))
 					return default(T);
 
-				return m_queue.Dequeue();
+				lock (m_waitEvent)
+					return m_queue.Dequeue();
 			}
 		}
 
