@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
 using System.Threading;
 using System.Xml.Linq;
 using DALRORO.Profiler;
@@ -105,6 +107,51 @@ namespace DALRORO.Tests
                 messageBox.Release.Set();
                 error.Join();
                 Console.SetError(original);
+            }
+        }
+
+        [Fact]
+        public void SecondThreadWaitsUntilFirstCallHasInitializedTheRuntime()
+        {
+            // A fresh copy of the runtime, as a new process has, pointed at a port where no one listens.
+            HoldingContext context = new HoldingContext();
+            Assembly runtime = context.LoadFromAssemblyPath(typeof(Runtime).Assembly.Location);
+            runtime.GetType("DALRORO.Profiler.RuntimeConfig").GetField("s_ServerControlPort", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 1);
+            System.Reflection.MethodInfo enter = runtime.GetType("DALRORO.Profiler.Private").GetMethod("EnterMethod");
+            ThreadStart call = () => enter.Invoke(null, new object[] { int.MaxValue, Calls.Outer });
+            Thread first = new Thread(call), second = new Thread(call);
+            first.Start();
+            try
+            {
+                // The first thread is inside initialization, at its first log event.
+                Assert.True(context.Held.WaitOne(10000));
+                second.Start();
+                Assert.False(second.Join(1000));
+            }
+            finally
+            {
+                context.Release.Set();
+                first.Join();
+                second.Join();
+                runtime.GetType("DALRORO.Profiler.Runtime").GetMethod("StopControlServer").Invoke(null, null);
+            }
+        }
+
+        /// <summary>
+        /// Holds the loading of the host's assembly, which the runtime needs at its first log event.
+        /// </summary>
+        class HoldingContext : AssemblyLoadContext
+        {
+            public readonly ManualResetEvent Held = new ManualResetEvent(false), Release = new ManualResetEvent(false);
+
+            protected override Assembly Load(AssemblyName name)
+            {
+                if (name.Name == "DALRORO.Stubs.Silverlight")
+                {
+                    Held.Set();
+                    Release.WaitOne();
+                }
+                return null;
             }
         }
 

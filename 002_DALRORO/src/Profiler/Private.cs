@@ -39,19 +39,19 @@ namespace DALRORO.Profiler {
 		internal static IList<DALRORO.Profiler.MethodInfo> Methods = new List<DALRORO.Profiler.MethodInfo>(s_MethodInfoSize);
 		internal static int MethodCount = 0;
 		static bool m_IsRuntimeModuleInitialized = false;
+		static bool m_IsRuntimeModuleInitStarted = false;
 		static string ExecutableName = "(unknown)";
 		static Random m_Randomizer = new Random();
 
 		// Runtime methods
 		internal static void InitRuntimeModule(Assembly callingAssembly) {
+			// The lock is held until initialization has ended, so a second thread waits here until
+			// the names are registered; the calls that initialization makes itself return at once.
+			Monitor.Enter(Methods);
 			try {
-				// Only the flag is set under the lock; a second caller returns at once even while
-				// the first is still loading names, so it can see a partly filled Methods list.
-				lock (Methods) {
-					// avoid multiple registrations if two threads call InitRuntimeModule() at the same time
-					if (m_IsRuntimeModuleInitialized) return;
-					m_IsRuntimeModuleInitialized = true;
-				}
+				// avoid multiple registrations if two threads call InitRuntimeModule() at the same time
+				if (m_IsRuntimeModuleInitStarted) return;
+				m_IsRuntimeModuleInitStarted = true;
 
 				bool importantConditionFalse = true;
 
@@ -174,6 +174,11 @@ namespace DALRORO.Profiler {
 			} catch (Exception ex) {
 				RuntimeException rex = new RuntimeException("InitRuntimeModule failed", ex);
 				throw rex;
+			} finally {
+				// EnterMethod reads this flag without the lock, so it is set only now, also after a
+				// failure, which is not retried.
+				m_IsRuntimeModuleInitialized = true;
+				Monitor.Exit(Methods);
 			}
 		}
 
@@ -414,7 +419,9 @@ namespace DALRORO.Profiler {
 			string random = "";
 			for(int i = 0; i < 6; i++) {
 				// Add random lowercase letters
-				random += "abcdefghijklmnopqrstuvwxyz"[m_Randomizer.Next("abcdefghijklmnopqrstuvwxyz".Length)];
+				// Random is not thread-safe, and a snapshot and a remote command can get here at once.
+				lock (m_Randomizer)
+					random += "abcdefghijklmnopqrstuvwxyz"[m_Randomizer.Next("abcdefghijklmnopqrstuvwxyz".Length)];
 			}
 			string filename = string.Format("profile-{0}-{1}-{2}.{3}", ExecutableName, timestamp, random, ReportInfo.Extension);
 			return filename;
@@ -448,7 +455,8 @@ namespace DALRORO.Profiler {
 				// Request snapshot and wait for it to be posted
 				string filename = Private.GenerateUniqueReportFilename();
 				string origin = snapshot.ToString();
-				s_TakeSnapshotPending.Add(filename);
+				lock (s_TakeSnapshotPendingLock)
+					s_TakeSnapshotPending.Add(filename);
 				Runtime.TakeProfileSnapshot(filename, true, origin, OnSnapshotCompleted);
 				if (remoteControlConnected) {
 					// Polls every 200 ms. After 4000 ms the entry is removed by force, so the next

@@ -47,11 +47,11 @@ namespace DALRORO.Profiler
         internal static int MethodCount = 0;
 
         /// <summary>
-        /// Set under the lock on Methods before loading starts, so a second caller returns at once
-        /// even while the first is still decoding; that caller can then run with a partly filled
-        /// Methods list.
+        /// Set once InitRuntimeModule has ended, also after a failure; EnterMethod reads it without
+        /// the lock, and InitRuntimeModule holds the lock on Methods until then.
         /// </summary>
         static bool m_IsRuntimeModuleInitialized = false;
+        static bool m_IsRuntimeModuleInitStarted = false;
 
         /// <summary>
         /// Goes into every report filename; it stays "(unknown)" until InitRuntimeModule resolves
@@ -72,22 +72,22 @@ namespace DALRORO.Profiler
         /// </summary>
         internal static void InitRuntimeModule(Assembly callingAssembly)
         {
+            // Held until initialization has ended, so a second thread waits here until the names
+            // are registered; the calls that initialization makes itself return at once.
+            Monitor.Enter(Methods);
             try
             {
                 // Always true here, so the "not successfully profiled" check further down never
                 // throws.
                 bool hasbeeninited = true;
-                lock (Methods)
-                {
-                    // Only the first caller goes on. Any exception after this point still leaves
-                    // the flag set, so a failed init is never retried.
-                    if (m_IsRuntimeModuleInitialized)
-                    { // No re-init
-                        return;
-                    }
-                    
-                    m_IsRuntimeModuleInitialized = true;
+                // Only the first caller goes on. Any exception after this point still leaves
+                // the flag set, so a failed init is never retried.
+                if (m_IsRuntimeModuleInitStarted)
+                { // No re-init
+                    return;
                 }
+
+                m_IsRuntimeModuleInitStarted = true;
 
                 // Load the unique file-IDs and -names already decoded
                 Assembly profilerAssembly = typeof(Private).Assembly;
@@ -245,6 +245,11 @@ namespace DALRORO.Profiler
             {
                 var x = new RuntimeException("InitRuntimeModule failed", ex);
                 throw x;
+            }
+            finally
+            {
+                m_IsRuntimeModuleInitialized = true;
+                Monitor.Exit(Methods);
             }
         }
 
@@ -608,8 +613,9 @@ namespace DALRORO.Profiler
             for (int i = 0; i < 6; i++)
             {
                 // Random is not thread-safe, and calls from TakeSnapshot and from remote commands
-                // can overlap here.
-                randomChars += legalChars[m_Randomizer.Next(legalChars.Length)];
+                // can overlap here, so it is locked.
+                lock (m_Randomizer)
+                    randomChars += legalChars[m_Randomizer.Next(legalChars.Length)];
             }
 
             var name = string.Format("profile-{0}-{1}-{2}.{3}", ExecutableName, nowStr, randomChars, Config.Naming.ReportInfo.Extension);
@@ -662,7 +668,8 @@ namespace DALRORO.Profiler
                 string origin = snapshot.ToString();
 
                 // Setup information about pending request
-                s_TakeSnapshotPending.Add(filename);
+                lock (s_TakeSnapshotPendingLock)
+                    s_TakeSnapshotPending.Add(filename);
 
                 // Perform the "registered" delegates
                 Runtime.TakeProfileSnapshot(filename, true, origin, OnSnapshotCompleted);
