@@ -61,6 +61,10 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayClient
 		/// RemoveUrlObserver; a URL's worker stops once its entry is gone.
 		/// </summary>
 		IDictionary<string, int> m_observedUrls = new Dictionary<string, int>(StringComparer.Ordinal);
+		/// <summary>
+		/// The worker started last for each URL; one that a later start replaced stops at its next check.
+		/// </summary>
+		IDictionary<string, ObserveUrlArg> m_urlObservers = new Dictionary<string, ObserveUrlArg>(StringComparer.Ordinal);
 
 		public int ConnectRetryInterval
 		{
@@ -106,6 +110,7 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayClient
 		private void StartUrlObserver(string url, int freshness)
 		{
 			var observeUrlArg = new ObserveUrlArg(url, freshness);
+			m_urlObservers[url] = observeUrlArg;
 			ThreadPool.QueueUserWorkItem(ObserveUrlThreadEntry, observeUrlArg);
 		}
 
@@ -167,7 +172,7 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayClient
 				}
 				lock (m_observedUrls)
 				{
-					if (!m_observedUrls.ContainsKey(arg.Url))
+					if (!m_observedUrls.ContainsKey(arg.Url) || m_urlObservers[arg.Url] != arg)
 					{
 						return;
 					}

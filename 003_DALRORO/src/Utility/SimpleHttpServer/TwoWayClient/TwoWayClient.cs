@@ -67,6 +67,9 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayClient
 
 		private IDictionary<string, int> m_observedUrls =
 			new Dictionary<string, int>(StringComparer.Ordinal);
+		// The worker started last for each URL; one that a later start replaced stops at its next check.
+		private IDictionary<string, ObserveUrlArg> m_urlObservers =
+			new Dictionary<string, ObserveUrlArg>(StringComparer.Ordinal);
 
 		private int m_ConnectRetryInterval = s_defaultConnectRetryInterval;
 		private object m_observeUrlLock = new object();
@@ -106,6 +109,7 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayClient
 		private void StartUrlObserver(string url, int freshness)
 		{
 			var arg = new ObserveUrlArg(url, freshness);
+			m_urlObservers[url] = arg;
 
 			ThreadPool.QueueUserWorkItem(
 				ObserveUrlThreadEntry, arg);
@@ -209,7 +213,7 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayClient
 				// Exit if we're no longer observing url
 				lock (m_observedUrls)
 				{
-					if (!m_observedUrls.ContainsKey(arg.Url))
+					if (!m_observedUrls.ContainsKey(arg.Url) || m_urlObservers[arg.Url] != arg)
 						break;
 				}
 
