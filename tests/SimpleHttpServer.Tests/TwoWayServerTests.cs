@@ -118,6 +118,14 @@ namespace DALRORO.Tests
             Assert.StartsWith("HTTP/1.1 400 BadRequest\r\n", Receive(Send("GET /other?a HTTP/1.1\r\n\r\n")));
             Assert.StartsWith("HTTP/1.1 400 BadRequest\r\n", Receive(Send("GET /other?a=1&a=2 HTTP/1.1\r\n\r\n")));
             Assert.StartsWith("HTTP/1.1 400 BadRequest\r\n", Receive(Send("POST /other HTTP/1.1\r\nContent-Length: x\r\n\r\n")));
+            // Header names count in any letter case.
+            Assert.EndsWith("\r\n\r\nbody", Receive(Send("POST /other?a=3 HTTP/1.1\r\nConnection: close\r\ncontent-length: 4\r\n\r\nbody")));
+        }
+
+        [Fact]
+        public void BlockingQueueHandsOverEveryItemInOrder()
+        {
+            QueueStress.ItemsArriveInOrder(() => new BlockingQueue<object>(), (queue, item) => queue.Enqueue(item), (queue, timeout) => queue.Dequeue(timeout));
         }
 
         [Fact]

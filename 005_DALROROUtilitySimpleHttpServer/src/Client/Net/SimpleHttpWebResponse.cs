@@ -32,6 +32,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
         #region IDisposable Members
         public void Dispose()
         {
+            m_ResponseWait.Close();
         }
         #endregion
 
@@ -144,7 +145,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
             string val = line.Substring(delim + 1).Trim();
 
             Headers[key] = val;
-            if (key == "Content-Length")
+            if (string.Equals(key, "Content-Length", StringComparison.OrdinalIgnoreCase))
             {
                 ContentLength = int.Parse(val);
             }

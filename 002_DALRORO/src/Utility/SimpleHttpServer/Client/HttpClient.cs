@@ -139,9 +139,14 @@ namespace DALRORO.Utility.SimpleHttpServer.Client {
                     headers = response.Headers;
                     using (var responseStream = new BinaryReader(response.GetResponseStream())) {
                         // ContentLength decides how many bytes are read. ReadBytes returns fewer
-                        // if the stream ends early and throws ArgumentOutOfRangeException for a
-                        // negative count.
-                        content = responseStream.ReadBytes((int)response.ContentLength);
+                        // if the stream ends early; a response without a length (-1) is read to
+                        // its end.
+                        if (response.ContentLength < 0) {
+                            var body = new MemoryStream();
+                            responseStream.BaseStream.CopyTo(body);
+                            content = body.ToArray();
+                        } else
+                            content = responseStream.ReadBytes((int)response.ContentLength);
                     }
                     return response.StatusCode;
                 }

@@ -51,7 +51,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Common {
 
         protected List<string> m_cookies = new List<string>();
 
-        protected HttpHeaders() {
+        protected HttpHeaders() : base(StringComparer.OrdinalIgnoreCase) {
         }
     }
 }

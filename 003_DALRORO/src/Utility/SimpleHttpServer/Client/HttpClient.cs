@@ -85,8 +85,16 @@ namespace DALRORO.Utility.SimpleHttpServer.Client
           headers = response.Headers;
           using (var reader = new BinaryReader(response.GetResponseStream()))
           {
-            // The cast assumes the response declares a Content-Length that fits in an int.
-            content = reader.ReadBytes((int)response.ContentLength);
+            // The cast assumes a Content-Length that fits in an int; a response without one
+            // (-1, as when chunked) is read to its end.
+            if (response.ContentLength < 0)
+            {
+              var body = new MemoryStream();
+              reader.BaseStream.CopyTo(body);
+              content = body.ToArray();
+            }
+            else
+              content = reader.ReadBytes((int)response.ContentLength);
           }
 
           return response.StatusCode;

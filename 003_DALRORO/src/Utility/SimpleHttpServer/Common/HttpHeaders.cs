@@ -27,5 +27,10 @@ namespace DALRORO.Utility.SimpleHttpServer.Common
 			}
 		}
 		protected List<string> m_cookies = new List<string>();
+
+		// Header names are matched in any letter case.
+		protected HttpHeaders() : base(StringComparer.OrdinalIgnoreCase)
+		{
+		}
 	}
 }

@@ -144,8 +144,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
 		{
 			var regex = new Regex("HTTP/1\\.1 (\\d{3}) (.*)");
 			var match = regex.Match(line);
-			// A line that fails to match still yields three groups, only with empty values, so
-			// this check does not catch it and int.Parse throws instead.
+			// A line that fails to match yields a single group, so it is refused here before its
+			// code is parsed.
 			if (match.Groups.Count != 3)
 			{
 				throw new Exception("Unrecognized response " + line);
@@ -165,9 +165,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
 			string name = line.Substring(0, separator).Trim();
 			string value = line.Substring(separator + 1).Trim();
 			Headers[name] = value;
-			// The name is compared case-sensitively, so only the exact spelling "Content-Length"
-			// sets the body length.
-			if (name == "Content-Length")
+			// The name is compared in any letter case, as HTTP header names are.
+			if (string.Equals(name, "Content-Length", StringComparison.OrdinalIgnoreCase))
 			{
 				ContentLength = int.Parse(value);
 			}
@@ -175,6 +174,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
 
 		public void Dispose()
 		{
+			m_ResponseWait.Close();
 		}
 	}
 }

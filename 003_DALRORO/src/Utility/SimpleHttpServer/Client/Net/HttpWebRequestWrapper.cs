@@ -99,20 +99,36 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
             }
             finally
             {
-              // Dont access evt if completed or we may crash
-              if (!completed)
+              // Dont access evt if completed or we may crash; the waiter sets completed under the
+              // same lock. A stream that comes too late is closed here.
+              lock (evt)
               {
-                evt.Set();
+                if (!completed)
+                {
+                  evt.Set();
+                }
+                else if (stream != null)
+                {
+                  stream.Close();
+                }
               }
             }
           }
         }, null);
 
-        // If the wait times out, the result is ignored and null comes back with no exception.
         evt.WaitOne(m_timeout);
+        bool signalled;
         // Set after the wait, so a callback that comes later skips the event, which may already be
         // disposed.
-        completed = true;
+        lock (evt)
+        {
+          completed = true;
+          signalled = evt.WaitOne(0);
+        }
+        if (!signalled)
+        {
+          throw new WebException("Timeout", WebExceptionStatus.Timeout);
+        }
         if (exception != null)
         {
           // Rethrowing with throw replaces the stack trace with this location.
@@ -146,23 +162,39 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
             }
             finally
             {
-              // Dont access evt if completed or we may crash
-              if (!completed)
+              // Dont access evt if completed or we may crash; the waiter sets completed under the
+              // same lock. A response that comes too late is closed here.
+              lock (evt)
               {
-                evt.Set();
+                if (!completed)
+                {
+                  evt.Set();
+                }
+                else if (response != null)
+                {
+                  response.Close();
+                }
               }
             }
           }
         }, null);
 
         evt.WaitOne(m_timeout);
-        completed = true;
+        bool signalled;
+        lock (evt)
+        {
+          completed = true;
+          signalled = evt.WaitOne(0);
+        }
+        if (!signalled)
+        {
+          throw new WebException("Timeout", WebExceptionStatus.Timeout);
+        }
         if (exception != null)
         {
           throw exception;
         }
 
-        // After a timeout, response may be null, and that null is wrapped as well.
         var response2 = new HttpWebResponseWrapper(response);
         return response2;
       }
