@@ -1,5 +1,8 @@
+using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DALRORO.Profiler;
 using Xunit;
 
@@ -44,6 +47,44 @@ namespace DALRORO.Tests
             Assert.StartsWith("<message type='info'>", response[1]);
             Runtime.ClearProfileSnapshot();
             Assert.Contains("[info]: ProfilerRuntime: ClearProfileSnapshot: done", File.ReadAllText(Path.Combine(Runtime.ReportFolder, "profiler.log")));
+        }
+
+        [Fact]
+        public void ReportThatCannotBeWrittenFailsTheRequestAndLoggingGoesOn()
+        {
+            FieldInfo folder = typeof(RuntimeConfig).GetField("s_ReportFolderNetFull", BindingFlags.NonPublic | BindingFlags.Static);
+            object configured = folder.GetValue(null);
+            // No folder can be made below a file.
+            folder.SetValue(null, Path.Combine(typeof(ControlServerTests).Assembly.Location, "reports"));
+            try
+            {
+                Runtime.ClearProfileSnapshot();
+                Assert.Equal("HTTP/1.1 500 InternalServerError", Calls.Http("GET /takesnapshot HTTP/1.1")[0]);
+            }
+            finally
+            {
+                folder.SetValue(null, configured);
+            }
+        }
+
+        [Fact]
+        public void LastModifiedIsGmtInAnyTimeZone()
+        {
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                string head = Calls.Http("GET /clearcounters HTTP/1.1")[2];
+                string value = head.Split(new[] { "\r\n" }, StringSplitOptions.None).Single(h => h.StartsWith("Last-Modified:")).Substring("Last-Modified:".Length);
+                DateTime lastModified = DateTime.ParseExact(value, "r", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
+                Assert.InRange(lastModified, DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow.AddMinutes(5));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]

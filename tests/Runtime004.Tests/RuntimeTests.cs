@@ -51,6 +51,12 @@ namespace DALRORO.Tests
             Runtime.TakeProfileSnapshot("named.eqlog");
             Assert.Contains("<origin>TakeProfileSnapshot</origin>", File.ReadAllText(Path.Combine(Runtime.ReportFolder, "named.eqlog")));
             File.Delete(Path.Combine(Runtime.ReportFolder, "named.eqlog"));
+            // A snapshot under a name already taken replaces that report.
+            string again = "again-" + System.Guid.NewGuid() + ".eqlog";
+            Runtime.TakeProfileSnapshot(again);
+            Calls.Scenario();
+            Runtime.TakeProfileSnapshot(again);
+            Assert.Equal(1, Calls.CalledBy(XDocument.Load(Path.Combine(Runtime.ReportFolder, again)), "Recurse", "Outer")[0]);
 
             Calls.Scenario();
             Runtime.TakeProfileSnapshot(false);

@@ -261,15 +261,16 @@ namespace DALRORO.Profiler
                         {
                             sw.Write(report);
                         }
-                        // Move it to the actual file name
+                        // Move it to the actual file name, replacing a report saved there before
+                        File.Delete(filepath);
                         File.Move(temppath, filepath);
 
                         RuntimeLogger.Log.Info("TakeProfileSnapshot report saved to {0}", filepath);
                     }
                     catch (Exception e)
                     {
-                        // Write failures are only logged. The report is still pushed and the
-                        // completion callback still runs.
+                        // Write failures are logged and then fail the snapshot, so the caller
+                        // learns of them; no push or completion callback follows.
                         try
                         {
                             string error = String.Format("TakeProfileSnapshot: Error writing report file {0}",
@@ -281,6 +282,7 @@ namespace DALRORO.Profiler
                             // Handle out of memory etc.
                             RuntimeLogger.Log.Exception("TakeProfileSnapshot: Error writing report file", e);
                         }
+                        throw;
                     }
                     // Push snapshot to control server (if started)
                     if (RuntimeConfig.Instance.RuntimeControlEnabled)

@@ -14,6 +14,8 @@ namespace DALRORO.Profiler
         private static string s_LogFilename = "profiler.log";
 
         private static object s_LogEventLock = new object();
+        [ThreadStatic]
+        private static bool s_InsideFolderError;
 
         /// <summary>
         /// Callback invoked for every log event. The log event is sent to RuntimeControl
@@ -85,9 +87,19 @@ namespace DALRORO.Profiler
                     catch {
                     }
                     // This throw happens inside the log handler. RuntimeException itself logs,
-                    // which calls back into this handler, so the lock is entered again on the same
-                    // thread.
-                    throw new RuntimeException(info);
+                    // which calls back into this handler on the same thread; that nested call
+                    // returns here instead of throwing again without end.
+                    if (s_InsideFolderError)
+                        return;
+                    s_InsideFolderError = true;
+                    try
+                    {
+                        throw new RuntimeException(info);
+                    }
+                    finally
+                    {
+                        s_InsideFolderError = false;
+                    }
                 }
 
                 string logfile = Path.Combine(path, s_LogFilename);

@@ -181,10 +181,11 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayServer
             {
                 int finish = Environment.TickCount + PushTimeout;
                 PushedContent content;
+                // The deadline is compared by difference, which stays right when the tick count wraps.
                 do
                 {
                     content = bq.Dequeue(s_dequeueTryPushTimeout);
-                } while (content == null && (Environment.TickCount < finish && session.IsConnected));
+                } while (content == null && (Environment.TickCount - finish < 0 && session.IsConnected));
                 if (!session.IsConnected)
                 {
                     return;
@@ -196,7 +197,7 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayServer
                 }
                 headers.ContentType = content.ContentType;
                 bool sendResult = session.SendResponse(HttpStatusCode.OK, headers, content.Content);
-                if (content.Completed != PushedContent.EmptyCompletedHandler)
+                if (content.Completed != null && content.Completed != PushedContent.EmptyCompletedHandler)
                 {
                     content.Completed(content, sendResult);
                 }               

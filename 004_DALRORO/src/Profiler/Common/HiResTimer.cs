@@ -63,10 +63,11 @@ namespace DALRORO.Profiler.Common
                     // Environment.TickCount and does not loop.
                     return TickCount;
                 }
-                // Converts to milliseconds: 3,000,000 counts at 1,000,000 Hz gives 3000. The cast
-                // to int truncates, and it can wrap when the counter runs for a long time.
+                // Converts to milliseconds: 3,000,000 counts at 1,000,000 Hz gives 3000. Going
+                // through long truncates, and past int's range it wraps as Environment.TickCount
+                // does.
                 double r = (curvalue * 1000d) / PerfFreq;
-                return (int)r;
+                return (int)(long)r;
             }
         }
     } // class HiResTimer

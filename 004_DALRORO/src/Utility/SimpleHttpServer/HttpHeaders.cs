@@ -16,7 +16,8 @@ namespace DALRORO.Utility.SimpleHttpServer
         public static string FormatRFC1123Date(DateTime t)
         {
 			// NOTE: HttpHeaders RFC1123 format requires invariant culture with English date/time, sigh...
-			string result = t.ToString("r", CultureInfo.InvariantCulture);
+			// "r" labels the time GMT without converting it.
+			string result = t.ToUniversalTime().ToString("r", CultureInfo.InvariantCulture);
 			return result;
         }
     }
@@ -26,6 +27,10 @@ namespace DALRORO.Utility.SimpleHttpServer
     {
         protected List<string> m_cookies = new List<string>();
 
+        // Header names are matched in any letter case.
+        protected HttpHeaders() : base(StringComparer.OrdinalIgnoreCase)
+        {
+        }
 
         protected string GetHeaderValue(string name)
         {

@@ -13,7 +13,7 @@ namespace DALRORO.Utility.SimpleHttpServer
 
 		/// <summary>
 		/// Every callback forwards to the wrapped handler and swallows any exception it throws, so
-		/// handler faults never reach the server's own code.
+		/// handler faults never reach the server's own code; a failed request is answered 500.
 		/// </summary>
 		public HttpServerHandlerWrapper(IHttpServerHandler handler)
 		{
@@ -65,6 +65,7 @@ namespace DALRORO.Utility.SimpleHttpServer
 			catch (System.Exception ex)
 			{
 				s_logger.Exception("OnHttpServerRequest", ex);
+				session.SendResponse(System.Net.HttpStatusCode.InternalServerError, ex.Message);
 			}
 		}
 	}

@@ -100,7 +100,7 @@ namespace DALRORO.Utility.SimpleHttpTwoWayServer
 
 			var ok = session.SendResponse(System.Net.HttpStatusCode.OK, headers, content.Content);
 			// Only a real callback is invoked; it runs after the response has been attempted.
-			if (content.Completed != PushedContent.EmptyCompletedHandler)
+			if (content.Completed != null && content.Completed != PushedContent.EmptyCompletedHandler)
 			{
 				content.Completed(content, ok);
 			}

@@ -129,8 +129,9 @@ namespace DALRORO.Profiler.Common
                 TimerType = Type.EnvironmentTickCount;
                 return TickCount;
               }
-              // Milliseconds since selection; the int cast wraps after about 24.8 days.
-              int tickCount = (int) ((counter - PerfTick0) / PerfFreq);
+              // Milliseconds since selection; going through long, the int cast wraps after about
+              // 24.8 days.
+              int tickCount = (int) (long) ((counter - PerfTick0) / PerfFreq);
               return tickCount;
             }
 

@@ -16,8 +16,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
         public static string FormatRFC1123Date(DateTime t)
         {
             // The "r" format does not convert to UTC; it prints the DateTime's own fields with a
-            // "GMT" suffix.
-            string str = t.ToString("r", CultureInfo.InvariantCulture);
+            // "GMT" suffix, so the time is converted first.
+            string str = t.ToUniversalTime().ToString("r", CultureInfo.InvariantCulture);
             return str;
         }
         #endregion

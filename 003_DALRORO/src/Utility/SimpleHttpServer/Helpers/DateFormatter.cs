@@ -7,7 +7,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
 	{
 		public static string FormatRFC1123Date(DateTime t)
 		{
-			string ret = t.ToString("r",
+			// "r" labels the time GMT without converting it.
+			string ret = t.ToUniversalTime().ToString("r",
 				CultureInfo.InvariantCulture);
 
 			return ret;
