@@ -25,5 +25,13 @@ namespace DALRORO.Tests
             Peer.Instance.WaitForPost("<message type='error'>App: EnterMethod: mismatching magic=00000001");
             Peer.Instance.WaitForPost("<message type='info'>App: InitRuntimeModule completed</message>");
         }
+
+        [Fact]
+        public void FailedAssertLogsItsCallers()
+        {
+            Peer.StandardError(written => RuntimeLogger.Log.Assert(false, "checked"));
+            Peer.Instance.WaitForPost("Assert failed: checked (at ");
+            Peer.Instance.WaitForPost("LoggingTests.FailedAssertLogsItsCallers");
+        }
     }
 }

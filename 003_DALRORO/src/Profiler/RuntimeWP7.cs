@@ -462,6 +462,7 @@ namespace DALRORO.Profiler
 
     internal static void OnLogEvent(LogLevel level, string message)
     {
+      bool entered = false;
       try
       {
         // The flag is read and set under the lock, so a message logged from inside this handler is
@@ -474,6 +475,7 @@ namespace DALRORO.Profiler
             return;
           }
           m_InsideLogEvent = true;
+          entered = true;
         }
 
         InitRuntimeLogger();
@@ -524,9 +526,10 @@ namespace DALRORO.Profiler
       }
       finally
       {
-        // The flag is reset without taking the lock, and even by a nested call that returned
-        // early.
-        m_InsideLogEvent = false;
+        // Only the call that set the flag resets it, so a nested call that returned early leaves
+        // it set for the outer one.
+        if (entered)
+          m_InsideLogEvent = false;
       }
     }
 

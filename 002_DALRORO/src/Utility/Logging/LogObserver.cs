@@ -90,7 +90,10 @@ namespace DALRORO.Utility.Logging {
             lock (m_logEventLock) {
                 // The list is copied under the lock and invoked outside it. Handlers may then
                 // subscribe or unsubscribe while dispatching, and a throwing handler does not stop
-                // the ones after it.
+                // the ones after it. The last handler may have gone since the check above.
+                if (m_logEventHandler == null) {
+                    return;
+                }
                 delegates = m_logEventHandler.GetInvocationList();
             }
 

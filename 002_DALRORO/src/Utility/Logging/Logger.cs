@@ -59,10 +59,10 @@ namespace DALRORO.Utility.Logging {
             }
 
             var trace = "<no stack>";
+            // The current stack, through the callers of the failed assert.
             try {
-                throw new Exception();
-            } catch (Exception ex) {
-                trace = ex.StackTrace;
+                trace = Environment.StackTrace;
+            } catch (Exception) {
             }
 
             // Make sure it's as single-line as possible

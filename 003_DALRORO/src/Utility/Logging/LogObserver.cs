@@ -56,7 +56,9 @@ namespace DALRORO.Utility.Logging
       lock (m_logEventLock)
       {
         // A copy of the invocation list is taken under the lock, so handlers can subscribe or
-        // unsubscribe while an event is being sent.
+        // unsubscribe while an event is being sent. The last handler may have gone since the check
+        // above.
+        if (m_logEventHandler == null) return;
         logEventHandlers = m_logEventHandler.GetInvocationList();
       }
       foreach (var logEventHandler in logEventHandlers)

@@ -44,14 +44,13 @@ namespace DALRORO.Utility.Logging
     {
       if (condition) return true;
       var stackTrace = @"<no stack>";
-      // Throwing and catching here is a way to get the current stack trace as a string.
+      // The current stack, through the callers of the failed assert.
       try
       {
-        throw new Exception();
+        stackTrace = Environment.StackTrace;
       }
-      catch (Exception ex)
+      catch (Exception)
       {
-        stackTrace = ex.StackTrace;
       }
 
       // The stack trace is flattened onto one line so the assert is a single log entry.

@@ -45,13 +45,13 @@ namespace DALRORO.Utility.Logging
                 return true;
 
             string stack = "<no stack>";
+            // The current stack, through the callers of the failed assert.
             try
             {
-                throw new System.Exception();
+                stack = System.Environment.StackTrace;
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
-                stack = e.StackTrace;
             }
 
             stack = stack.Replace('\r', ' ').Replace('\n', ' ');

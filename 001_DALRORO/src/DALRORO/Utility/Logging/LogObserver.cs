@@ -128,6 +128,9 @@ namespace DALRORO.Utility.Logging
       // this loop runs.
       lock (m_logEventLock)
       {
+        // The last handler may have gone since the check above.
+        if (m_logEventHandler == null)
+          return;
         handlers = m_logEventHandler.GetInvocationList(); // snapshot handler queue
       }
 

@@ -94,18 +94,15 @@ namespace DALRORO.Utility.Logging
             if (condition)
                 return true;
 
-            // Stays "<no stack>" only if the runtime gives no stack trace for the thrown
-            // exception.
+            // Stays "<no stack>" only if the runtime gives no stack trace.
             var callstack = "<no stack>";
             try
             {
-                // Throwing and catching locally is a way to capture the current call stack for the
-                // assert message.
-                throw new Exception();
+                // The current call stack, through the callers of the failed assert.
+                callstack = Environment.StackTrace ?? callstack;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                callstack = ex.StackTrace;
             }
 
             // Line breaks are flattened so one assert makes a single log line.
