@@ -76,9 +76,8 @@ namespace DALRORO.SigningUtilities
 		/// <returns>the hash code</returns>
 		public override int GetHashCode()
 		{
-			// Equal lists can still give different hash codes, because this hash comes from the
-			// base object and not from the contents.
-			return base.GetHashCode();
+			// Equal lists have the same count, whatever their order.
+			return Count;
 		}
 	}
 }

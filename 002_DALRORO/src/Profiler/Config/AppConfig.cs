@@ -159,7 +159,8 @@ namespace DALRORO.Profiler.Config
 		/// A hash code for the current <see cref="T:AppConfig"></see>.
 		/// </returns>
 		public override int GetHashCode() {
-			return base.GetHashCode();
+			// Built from a value that Equals compares, so equal configs hash alike.
+			return ServerControlPort;
 		}
 
 		/// <summary>

@@ -13,9 +13,10 @@ namespace DALRORO.Profiler.Config
         {
             get
             {
-                // Always writes 1. The property has no setter, so XmlSerializer may skip it.
+                // Always writes 1. The empty setter lets XmlSerializer write the attribute.
                 return 1;
             }
+            set { }
         }
 
         public string OutputFolder
@@ -200,9 +201,8 @@ namespace DALRORO.Profiler.Config
 
         public override int GetHashCode()
         {
-            // The hash is reference-based while Equals compares values, so equal configs must not
-            // be relied on as hash keys.
-            return base.GetHashCode();
+            // Built from a value that Equals compares, so equal configs hash alike.
+            return RuntimeControlPort;
         }
     }
 }

@@ -74,7 +74,8 @@ namespace DALRORO.Profiler.Config
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Lists that Equals calls equal have the same count, whatever their order.
+            return Count;
         }
     }
 }

@@ -80,9 +80,8 @@ namespace DALRORO.Profiler.Config
 
         public override int GetHashCode()
         {
-            // Stays the reference-based hash even though Equals compares contents, so two equal
-            // lists may hash differently.
-            return base.GetHashCode();
+            // Equal lists have the same count, whatever their order.
+            return Count;
         }
     }
 }

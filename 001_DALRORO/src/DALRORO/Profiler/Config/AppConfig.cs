@@ -216,12 +216,11 @@ namespace DALRORO.Profiler.Config
     }
 
     /// <summary>
-    /// Returns the reference hash, so two configs equal by Equals can still hash differently and
-    /// will not match as dictionary keys.
+    /// Built from a value that Equals compares, so equal configs hash alike.
     /// </summary>
     public override int GetHashCode()
     {
-      return base.GetHashCode ();
+      return ServerControlPort;
     }
   }
 }

@@ -61,9 +61,9 @@ namespace DALRORO.AssemblyInjector.Engine.Common {
 		}
 		#endregion
 
-		// Warning supression
+		// Lists that Equals calls equal have the same count, whatever their order.
 		public override int GetHashCode() {
-			return base.GetHashCode();
+			return Count;
 		}
 	}
 }

@@ -31,7 +31,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Common
 
 		public override int GetHashCode()
 		{
-			return Host.GetHashCode() ^ Port.GetHashCode();
+			// A null host hashes to 0, as Equals and ToString accept it.
+			return (Host == null ? 0 : Host.GetHashCode()) ^ Port.GetHashCode();
 		}
 
 		public override string ToString()
