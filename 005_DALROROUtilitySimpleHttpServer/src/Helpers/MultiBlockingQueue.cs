@@ -46,6 +46,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
         public void Close()
         {
             m_IsRunning = false;
+            // Wakes the worker, which then sees the flag and ends.
+            m_ItemQueue.Enqueue(default(T));
         }
 
         public BlockingQueue<T> AllocateQueue()
@@ -78,7 +80,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
             {
                 if (disposing)
                 {
-                    m_IsRunning = false;
+                    Close();
                 }
                 this.disposed = true;
             }

@@ -27,8 +27,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
 
 		private void DequeueThread(object state)
 		{
-			// Close and Dispose only clear the flag, so the worker stays blocked in Dequeue until
-			// one more item arrives.
+			// Close and Dispose clear the flag and queue an empty item, which wakes the worker so
+			// that it ends.
 			while (m_IsRunning)
 			{
 				T item = m_ItemQueue.Dequeue();
@@ -50,6 +50,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
 		public void Close()
 		{
 			m_IsRunning = false;
+			m_ItemQueue.Enqueue(default(T));
 		}
 
 		public BlockingQueue<T> AllocateQueue()
@@ -88,7 +89,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
 			{
 				if (disposing)
 				{
-					m_IsRunning = false;
+					Close();
 				}
 				disposed = true;
 			}

@@ -27,7 +27,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
 
 			if (disposing)
 			{
-				m_IsRunning = false;
+				Close();
 			}
 
 			disposed = true;
@@ -77,6 +77,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
 		public void Close()
 		{
 			m_IsRunning = false;
+			// Wakes the worker, which then sees the flag and ends.
+			m_ItemQueue.Enqueue(default(T));
 		}
 
 		public BlockingQueue<T> AllocateQueue()
