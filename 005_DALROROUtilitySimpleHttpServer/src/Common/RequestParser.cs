@@ -83,7 +83,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Common
                 req.Url = rawUrl.Substring(0, delim);
                 req.Query = rawUrl.Substring(delim + 1);
 
-                foreach (string seg in req.Query.Split('&'))
+                // Empty pieces, as after a trailing '?' or '&', carry no parameter.
+                foreach (string seg in req.Query.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     int eqIdx = seg.IndexOf('=');
                     if (eqIdx < 0)

@@ -104,7 +104,8 @@ namespace DALRORO.Utility.SimpleHttpServer
             req.Url = url.Substring(0, paramIndex);
 
             string paramString = url.Substring(paramIndex + 1);
-            foreach (string param in paramString.Split('&'))
+            // Empty pieces, as after a trailing '?' or '&', carry no parameter.
+            foreach (string param in paramString.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 int p = param.IndexOf('=');
                 if (p < 0)
@@ -150,7 +151,7 @@ namespace DALRORO.Utility.SimpleHttpServer
                     {
                         int n = stream.Read(buffer, 0, Math.Min(buffer.Length, len - read));
                         if (n <= 0)
-                            break;
+                            throw new EndOfStreamException("Connection closed after " + read + " bytes");
                         body.Write(buffer, 0, n);
                         read += n;
                     }

@@ -112,7 +112,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Common
 
 			// Parse parameters
 
-			string[] keyvals = req.Query.Split('&');
+			// Empty pieces, as after a trailing '?' or '&', carry no parameter.
+			string[] keyvals = req.Query.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
 			foreach (string keyval in keyvals)
 			{
 				int ind = keyval.IndexOf('=');
