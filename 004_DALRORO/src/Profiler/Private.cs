@@ -578,7 +578,8 @@ namespace DALRORO.Profiler
 
                 // The filename is added to the pending list before the snapshot is requested, so
                 // an early completion callback still finds and removes it.
-                s_TakeSnapshotPending.Add(filename);
+                lock (s_TakeSnapshotPending)
+                    s_TakeSnapshotPending.Add(filename);
                 Runtime.TakeProfileSnapshot(filename, true, origin, OnSnapshotCompleted);
 
                 int i;
@@ -590,9 +591,12 @@ namespace DALRORO.Profiler
                     // Wait for TakeProfileSnapshot to complete asynchronously up to 4 sec.
                     for (i = 0; i < s_TakeSnapshotMaxWait /s_TakeSnapshotWaitInterval; i++)
                     {
-                        if (!s_TakeSnapshotPending.Contains(filename))
+                        lock (s_TakeSnapshotPending)
                         {
-                            break;
+                            if (!s_TakeSnapshotPending.Contains(filename))
+                            {
+                                break;
+                            }
                         }
                         Thread.Sleep(s_TakeSnapshotWaitInterval);
                     }
@@ -603,8 +607,11 @@ namespace DALRORO.Profiler
                     OnSnapshotCompleted(filename);
                 }
 
+                bool ok;
+                lock (s_TakeSnapshotPending)
+                    ok = !s_TakeSnapshotPending.Contains(filename);
                 RuntimeLogger.Log.Info("TakeSnapshot completed, origin={0} ok={1} wait={2} filename={3}",
-                    origin, !s_TakeSnapshotPending.Contains(filename), customerStop, filename);
+                    origin, ok, customerStop, filename);
             }
         }
 
@@ -612,8 +619,9 @@ namespace DALRORO.Profiler
         {
             RuntimeLogger.Log.Info("OnSnapshotCompleted");
             // This can be called from another thread while TakeSnapshot holds its lock and polls,
-            // so the list is touched here without that lock.
-            s_TakeSnapshotPending.Remove(filename);
+            // so the list is touched here under its own lock, as everywhere.
+            lock (s_TakeSnapshotPending)
+                s_TakeSnapshotPending.Remove(filename);
         }
     } // public static class Private
 } // namespace DALRORO.Profiler
