@@ -20,11 +20,8 @@ namespace DALRORO.Profiler
 
     public string FormatStatusAttr(MethodInfo method)
     {
-      string attrs =
-        string.Format(
+      return string.Format(
           "calls='{0}' totaltime='{1}' {2}", Calls, Elapsed, method.XMLAttrID);
-
-      return attrs;
     }
 
     /// <summary>

@@ -44,19 +44,16 @@ namespace DALRORO.Profiler
 
     public override string ToString()
     {
-      string info = string.Format("[{0}{1}, {2}]", Name, Parameters, Handle);
-      return info;
+      return string.Format("[{0}{1}, {2}]", Name, Parameters, Handle);
     }
 
     public string XMLAttrID
     {
       get
       {
-        string attrs
-          = string.Format(
+        return string.Format(
               "handle='{0}' name='{1}' param='{2}'", Handle,
               ContentHelper.EscapeXml(Name), ContentHelper.EscapeXml(Parameters));
-        return attrs;
       }
     }
 
@@ -100,7 +97,7 @@ namespace DALRORO.Profiler
         Array.Sort(callers, MethodCaller.CompareByElapsed);
         foreach (MethodCaller caller in callers)
         {
-          if (caller.Calls != 0 && (object)caller.Caller != (object)NoMethod) // Direct comparison for performance - we have unique instances
+          if (caller.Calls != 0 && caller.Caller != NoMethod) // Direct comparison for performance - we have unique instances
           {
             writer.WriteLine("<called-by {0}/>", caller.FormatStatusAttr(caller.Caller));
           }

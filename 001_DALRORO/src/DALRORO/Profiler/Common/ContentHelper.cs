@@ -11,7 +11,7 @@ namespace DALRORO.Profiler.Common
     /// </summary>
     public static string EscapeXml(string xml)
     {
-      string escaped = xml as string;
+      string escaped = xml;
       
       escaped = escaped.Replace("&", "&amp;");
       escaped = escaped.Replace("<", "&lt;");

@@ -112,8 +112,7 @@ namespace DALRORO.Profiler.Common
 		{
 			get
 			{
-        Type type = TimerType;
-        switch (type)
+        switch (TimerType)
         {
           default : // Fast default to regular Environment.TickCount, if nothing works
             return Environment.TickCount;

@@ -155,8 +155,8 @@ namespace DALRORO.Profiler.Config
       dst.ServerControlHost = src.ServerControlHost;
 	  dst.ServerControlPort = src.ServerControlPort;
       dst.RuntimeModuleLogLevel = src.RuntimeModuleLogLevel;
-      dst.ExcludeFiles = src.ExcludeFiles.Clone() as ExcludeFileList;
-      dst.SignActions = src.SignActions.Clone() as SigningSettingList;
+      dst.ExcludeFiles = src.ExcludeFiles.Clone();
+      dst.SignActions = src.SignActions.Clone();
       dst.AppType = src.AppType;
       dst.InputFolderOK = src.InputFolderOK;
     }

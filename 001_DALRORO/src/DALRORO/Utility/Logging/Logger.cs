@@ -122,9 +122,7 @@ namespace DALRORO.Utility.Logging
             var sb = new StringBuilder();
             sb.Append(m_zone).Append(": ").Append(message);
 
-            var mess = sb.ToString();
-
-            m_logObserver.RaiseLogEvent(level, mess);
+            m_logObserver.RaiseLogEvent(level, sb.ToString());
         }
 
         /// <summary>

@@ -34,8 +34,7 @@ namespace Microsoft.SmartDevice.DeviceAgentTransport
             // unsupported.
             object packetObject;
             GetNewPacket(out packetObject);
-            IPacket packet = (IPacket)packetObject;
-            return packet;
+            return (IPacket)packetObject;
         }
     }
 }
