@@ -81,14 +81,14 @@ namespace DALRORO.SigningUtilities
     /// </summary>
     public SigningSetting Clone()
     {
-      SigningSetting x = new SigningSetting();
-      x.Action = Action;
+      SigningSetting clone = new SigningSetting();
+      clone.Action = Action;
       // The key array is copied so the clone and the original do not share bytes; a null key
       // throws.
-      x.PublicKey = PublicKey.Clone() as byte[];
-      x.UsedBy = UsedBy;
-      x.KeyContainer = KeyContainer;
-      return x;
+      clone.PublicKey = PublicKey.Clone() as byte[];
+      clone.UsedBy = UsedBy;
+      clone.KeyContainer = KeyContainer;
+      return clone;
     }
 
     public SigningSetting()

@@ -20,9 +20,9 @@ namespace DALRORO.Utility {
       BinaryReader reader = new BinaryReader(stream);
 
       //Read number of strings
-      int i = reader.ReadInt32();
+      int count = reader.ReadInt32();
       // With zero strings the tree is never read and the handler is not called.
-      if (i == 0) return;
+      if (count == 0) return;
       
       //Create tree from the serialized stream
       HuffmanNode root = HuffmanNode.ReadTree(reader);
@@ -30,7 +30,7 @@ namespace DALRORO.Utility {
       // A root that is itself a leaf carries no bits, so every string is that token.
       if (root.Token != null) {
         //All strings are encoded using only that token
-        for (int j = 0; j < i; j++)
+        for (int j = 0; j < count; j++)
           handler(root.Token);
         return;
       }
@@ -48,7 +48,7 @@ namespace DALRORO.Utility {
           if (node.Token != null) {
             handler(node.Token);
             // Stops as soon as the count is reached, ignoring padding bits left in the last byte.
-            if (--i == 0) return;
+            if (--count == 0) return;
 
             node = root;
             continue;

@@ -75,8 +75,7 @@ namespace DALRORO.Profiler.RemoteControl
             errorMessage =
               string.Format
                 ("RemoteControlNetCF failed at GetAgentTransport: {0}",
-                 ex.Message.Trim
-                   ());
+                 ex.Message.Trim());
           else
           {
             string myAssemblyDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);

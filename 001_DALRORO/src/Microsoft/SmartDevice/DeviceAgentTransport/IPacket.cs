@@ -1,5 +1,6 @@
 namespace Microsoft.SmartDevice.DeviceAgentTransport
 {
+    using System;
     using System.Runtime.InteropServices;
 
     /// <summary>
@@ -92,7 +93,7 @@ namespace Microsoft.SmartDevice.DeviceAgentTransport
         /// <param name="ppbuffer">Byte buffer read from the packet as an IntPtr</param>
         /// <param name="in_readSize">Size of the buffer destiged</param>
         void ReadBytes(
-            [Out]out nint ppbuffer,
+            [Out]out IntPtr ppbuffer,
             [Out]out uint in_readSize);
 
         /// <summary>
