@@ -14,10 +14,10 @@ namespace DALRORO.Profiler.RemoteControl {
 	/// </summary>
 	internal class RemoteControlClientImpl : IRemoteControl {
 		/// <summary>
-		/// Despite the s_ prefix, these are per-instance fields, given in milliseconds.
+		/// In milliseconds.
 		/// </summary>
-		private int s_OutgoingMessageQueueDequeueTimeout = 2000;
-		private int s_OutgoingMessageQueueRetryInterval = 1000;
+		private int m_OutgoingMessageQueueDequeueTimeout = 2000;
+		private int m_OutgoingMessageQueueRetryInterval = 1000;
 
 		private BlockingQueue<PushedContent> m_OutgoingMessageQueue = new BlockingQueue<PushedContent>();
 		private ITwoWayClient m_client = new TwoWayClient();
@@ -76,11 +76,11 @@ namespace DALRORO.Profiler.RemoteControl {
 
 		private void ProcessMessageQueueThreadEntry(object state) {
 			while (m_running) {
-				PushedContent pc = m_OutgoingMessageQueue.Dequeue(s_OutgoingMessageQueueDequeueTimeout);
+				PushedContent pc = m_OutgoingMessageQueue.Dequeue(m_OutgoingMessageQueueDequeueTimeout);
 				if (pc == null) {
 					// No message, but not stopping yet
 					if (m_running) {
-						Thread.Sleep(s_OutgoingMessageQueueRetryInterval);
+						Thread.Sleep(m_OutgoingMessageQueueRetryInterval);
 					}
 				} else {
 					// A message is retried every second until a 200 OK comes back or the client is
@@ -93,7 +93,7 @@ namespace DALRORO.Profiler.RemoteControl {
 						}
 						HttpAddress endpoint = client.Address;
 						if (endpoint == null) {
-							Thread.Sleep(s_OutgoingMessageQueueRetryInterval);
+							Thread.Sleep(m_OutgoingMessageQueueRetryInterval);
 						} else {
 							try {
 								HttpStatusCode status = client.Post(endpoint, "/request-to-profiler", pc.Content);
@@ -105,7 +105,7 @@ namespace DALRORO.Profiler.RemoteControl {
 								}
 							} catch { }
 							// failed, go for next iteration
-							Thread.Sleep(s_OutgoingMessageQueueRetryInterval);
+							Thread.Sleep(m_OutgoingMessageQueueRetryInterval);
 						}
 					}
 				}
