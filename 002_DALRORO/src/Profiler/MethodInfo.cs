@@ -47,16 +47,14 @@ namespace DALRORO.Profiler
 
 		public override string ToString()
 		{
-			var sb = string.Format("[{0}{1}, {2}]", Name, Parameters, Handle);
-			return sb;
+			return string.Format("[{0}{1}, {2}]", Name, Parameters, Handle);
 		}
 
 		public string XMLAttrID {
 			get {
 				// Apostrophes are escaped too, which keeps the single-quoted attributes well
 				// formed.
-				var result = string.Format("handle='{0}' name='{1}' param='{2}'", Handle, ContentHelper.EscapeXml(Name), ContentHelper.EscapeXml(Parameters));
-				return result;
+				return string.Format("handle='{0}' name='{1}' param='{2}'", Handle, ContentHelper.EscapeXml(Name), ContentHelper.EscapeXml(Parameters));
 			}
 		}
 
@@ -146,13 +144,12 @@ namespace DALRORO.Profiler
 		}
 
 		public string FormatStatusAttr( MethodInfo method ) {
-			string result = string.Format(
+			return string.Format(
 				"calls='{0}' totaltime='{1}' {2}", 
 				Calls,
 				Elapsed,
 				method.XMLAttrID
 			);
-			return result;
 		}
 
 		public static int CompareByElapsed( MethodCaller c1, MethodCaller c2 ) {

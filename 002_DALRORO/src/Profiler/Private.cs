@@ -172,8 +172,7 @@ namespace DALRORO.Profiler {
 				// see only RuntimeException.
 				throw rex;
 			} catch (Exception ex) {
-				RuntimeException rex = new RuntimeException("InitRuntimeModule failed", ex);
-				throw rex;
+				throw new RuntimeException("InitRuntimeModule failed", ex);
 			} finally {
 				// EnterMethod reads this flag without the lock, so it is set only now, also after a
 				// failure, which is not retried.
@@ -188,8 +187,7 @@ namespace DALRORO.Profiler {
 			AssemblyFullName fullName = new AssemblyFullName(asm.FullName); 
 			if (!string.IsNullOrEmpty(fullName.Name)) {
 				try {
-					string fileName = Path.GetFileName(fullName.Name); 
-					return fileName;
+					return Path.GetFileName(fullName.Name);
 				} catch {
 				}
 			}
@@ -256,7 +254,7 @@ namespace DALRORO.Profiler {
 				// The stack is sized from MethodCount, so it is created only after initialization
 				// has registered the methods.
 				if (s_ThreadCallStack == null) s_ThreadCallStack = new ThreadCallStack(MethodCount);
-				tcs = (ThreadCallStack)s_ThreadCallStack;
+				tcs = s_ThreadCallStack;
 			} catch (InvalidOperationException) {
 				// InvalidOperationException is thrown by ThreadStatic for non .NET Framework platforms.
 				// We expect to loose profiling information for threads that are created by the platform - e.g. the Finalizer thread. 
@@ -293,7 +291,7 @@ namespace DALRORO.Profiler {
 			try {
 			ThreadCallStack tcs;
 			try {
-				tcs = (ThreadCallStack)s_ThreadCallStack;
+				tcs = s_ThreadCallStack;
 			} catch (InvalidOperationException) {
 				// InvalidOperationException is thrown by ThreadStatic for non .NET Framework platforms.
 				// We expect to loose profiling information for threads that are created by the platform - e.g. the Finalizer thread. 
@@ -373,7 +371,7 @@ namespace DALRORO.Profiler {
 				ThreadCallStack tcs;
 				try {
 					if (s_ThreadCallStack == null) s_ThreadCallStack = new ThreadCallStack(MethodCount);
-					tcs = (ThreadCallStack)s_ThreadCallStack;
+					tcs = s_ThreadCallStack;
 				} catch (InvalidOperationException) {
 					// InvalidOperationException is thrown by ThreadStatic for non .NET Framework platforms.
 					// We expect to loose profiling information for threads that are created by the platform - e.g. the Finalizer thread. 
@@ -423,8 +421,7 @@ namespace DALRORO.Profiler {
 				lock (m_Randomizer)
 					random += "abcdefghijklmnopqrstuvwxyz"[m_Randomizer.Next("abcdefghijklmnopqrstuvwxyz".Length)];
 			}
-			string filename = string.Format("profile-{0}-{1}-{2}.{3}", ExecutableName, timestamp, random, ReportInfo.Extension);
-			return filename;
+			return string.Format("profile-{0}-{1}-{2}.{3}", ExecutableName, timestamp, random, ReportInfo.Extension);
 		}
 
 		// Methods called by injected code

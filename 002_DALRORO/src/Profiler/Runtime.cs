@@ -39,9 +39,7 @@ namespace DALRORO.Profiler
                 // platform the full-framework folder is used.
                 bool isNetCF = Environment.OSVersion.Platform == PlatformID.WinCE;
 
-                string folder = isNetCF ? RuntimeConfig.Instance.ReportFolderNetCF : RuntimeConfig.Instance.ReportFolderNetFull;
-
-                return folder;
+                return isNetCF ? RuntimeConfig.Instance.ReportFolderNetCF : RuntimeConfig.Instance.ReportFolderNetFull;
             }
         }
 
@@ -58,9 +56,7 @@ namespace DALRORO.Profiler
 
                 // The app counts as profiled only when at least one instrumented method is
                 // registered.
-                bool isProfiled = Private.Methods.Count > 0;
-
-                return isProfiled;
+                return Private.Methods.Count > 0;
             }
         }
 
@@ -270,15 +266,13 @@ namespace DALRORO.Profiler
 
                     string snapshot = report.ToString();
 
-                    string savedataFilename = filename;
-
                     try
                     {
-                        RuntimeLogger.Log.Info("TakeProfileSnapshot report saved to {0}", savedataFilename);
+                        RuntimeLogger.Log.Info("TakeProfileSnapshot report saved to {0}", filename);
                     }
                     catch (Exception errWriteSnapshot)
                     {
-                        string msg = string.Format("TakeProfileSnapshot: Error writing report file {0}", savedataFilename);
+                        string msg = string.Format("TakeProfileSnapshot: Error writing report file {0}", filename);
                         try { RuntimeLogger.Log.Exception(msg, errWriteSnapshot); }
                         catch { RuntimeLogger.Log.Exception("TakeProfileSnapshot: Error writing report file", errWriteSnapshot); }
                     }

@@ -31,8 +31,7 @@ namespace DALRORO.SigningUtilities
 		{
 			// Lists of different length are ordered by their count alone, and their elements are
 			// never compared.
-			int diff = Count;
-			int result = diff.CompareTo(other.Count);
+			int result = Count.CompareTo(other.Count);
 			if (result != 0)
 				return result;
 			// Both lists are sorted before comparison, so element order does not matter: [a,b] and
@@ -65,8 +64,7 @@ namespace DALRORO.SigningUtilities
 			if (!(obj is SigningSettingList))
 				return base.Equals(obj);
 			SigningSettingList other = obj as SigningSettingList;
-			bool eq = this.CompareTo(other) == 0;
-			return eq;
+			return this.CompareTo(other) == 0;
 
 		}
 

@@ -42,8 +42,7 @@ namespace DALRORO.Profiler.RemoteControl
             string s = string.Format("<message type='{0}'>{1}</message>", levelAsString, escapedMessage);
 
             // The receiver gets UTF-8 bytes with no byte order mark.
-            byte[] bytes = Encoding.UTF8.GetBytes(s);
-            return bytes;
+            return Encoding.UTF8.GetBytes(s);
         }
     }
 }

@@ -84,9 +84,7 @@ namespace DALRORO.Utility.Logging {
             // timeout".
             StringBuilder s = new StringBuilder();
             s.Append(m_zone).Append(": ").Append(message);
-            string message2 = s.ToString();
-
-            m_logObserver.RaiseLogEvent(level, message2);
+            m_logObserver.RaiseLogEvent(level, s.ToString());
         }
 
         /// <summary>
@@ -271,9 +269,8 @@ namespace DALRORO.Utility.Logging {
                 sb.Append(text).Append(": ");
                 // Up to 5 exceptions of the inner chain are written, joined by ", InnerException=
                 // ". Deeper ones are dropped.
-                const int MaxItems = c_MaxInnerExceptionDump;
                 int i;
-                for (i = 0; i < MaxItems; i++)
+                for (i = 0; i < c_MaxInnerExceptionDump; i++)
                 {
                     AppendExceptionInfo(sb, ex);
                     // A null ex fails here and ends in the fallback message.

@@ -64,8 +64,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Client {
             WebHeaderCollection headers;
             byte[] response;
             // Headers and body are discarded, and only the status code is returned.
-            var result = Get(addr, url, out headers, out response);
-            return result;
+            return Get(addr, url, out headers, out response);
         }
 
         /// <summary>

@@ -35,8 +35,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Common
 
 		public override string ToString()
 		{
-			var str = string.Format("{0}:{1}", Host ?? "(nohost)", Port);
-			return str;
+			return string.Format("{0}:{1}", Host ?? "(nohost)", Port);
 
 		}
 	}

@@ -65,8 +65,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Common
 			get
 			{
 				// Throws if no Connection header was set and GetHeaderValue returns null.
-				bool cc = Connection.ToLower() == "close";
-				return cc;
+				return Connection.ToLower() == "close";
 			}
 		}
 	}

@@ -17,8 +17,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
         {
             // The "r" format does not convert to UTC; it prints the DateTime's own fields with a
             // "GMT" suffix, so the time is converted first.
-            string str = t.ToUniversalTime().ToString("r", CultureInfo.InvariantCulture);
-            return str;
+            return t.ToUniversalTime().ToString("r", CultureInfo.InvariantCulture);
         }
         #endregion
     }

@@ -62,9 +62,9 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
 			// The request line carries only path and query; the Host header is always localhost
 			// whatever the URL's host.
 			rh.AppendFormat("{0} {1}{2} HTTP/1.1\r\n", Method, m_Url.AbsolutePath, m_Url.Query);
-			rh.AppendFormat("Host:localhost\r\n");
+			rh.Append("Host:localhost\r\n");
 			rh.AppendFormat("Content-Length:{0}\r\n", rc.Length);
-			rh.AppendFormat("User-Agent:DALRORO SimpleHttpClient\r\n", rc.Length);
+			rh.Append("User-Agent:DALRORO SimpleHttpClient\r\n");
 			rh.Append("\r\n");
 
 			var req = Encoding.UTF8.GetBytes(rh.ToString());
