@@ -128,42 +128,7 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayClient
 					m_observeUrlEvent -= value;
 			}
 		}
-		private EventHandler<ObserveUrlEventArgs> m_observeUrlHandlers;
-		private event EventHandler<ObserveUrlEventArgs> m_observeUrlEvent
-		{
-			add
-			{
-				var ev = m_observeUrlHandlers;
-				for (; ; )
-				{
-					var tmp = ev;
-					var res = (EventHandler<ObserveUrlEventArgs>)Delegate.Combine(
-						tmp, value);
-
-					ev = Interlocked.CompareExchange(
-						ref m_observeUrlHandlers, res, tmp);
-
-					if (ReferenceEquals(ev, tmp))
-						break;
-				}
-			}
-			remove
-			{
-				var ev = m_observeUrlHandlers;
-				for (; ; )
-				{
-					var tmp = ev;
-					var res = (EventHandler<ObserveUrlEventArgs>)Delegate.Remove(
-						tmp, value);
-
-					ev = Interlocked.CompareExchange(
-						ref m_observeUrlHandlers, res, tmp);
-
-					if (ReferenceEquals(ev, tmp))
-						break;
-				}
-			}
-		}
+		private event EventHandler<ObserveUrlEventArgs> m_observeUrlEvent;
 
 		private void RaiseObserveUrlEvent(ObserveUrlEventArgs e)
 		{
@@ -171,19 +136,19 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayClient
 			
 			lock (m_observeUrlLock)
 			{
-				if (m_observeUrlHandlers == null)
+				if (m_observeUrlEvent == null)
 					return;
 
-				evlist = m_observeUrlHandlers;
+				evlist = m_observeUrlEvent;
 			}
 
 			foreach (var ev in evlist.GetInvocationList())
 			{
-				var ev2 = (EventHandler<ObserveUrlEventArgs>)ev;
+				var handler = (EventHandler<ObserveUrlEventArgs>)ev;
 
 				try
 				{
-					ev2(this, e);
+					handler(this, e);
 				}
 				catch
 				{
