@@ -22,8 +22,7 @@ namespace DALRORO.Profiler
 
     public string FormatStatusAttr(MethodInfo method)
     {
-      var status = string.Format("calls='{0}' totaltime='{1}' {2}", Calls, Elapsed, method.XMLAttrID);
-      return status;
+      return string.Format("calls='{0}' totaltime='{1}' {2}", Calls, Elapsed, method.XMLAttrID);
     }
 
     public static int CompareByElapsed(MethodCaller c1, MethodCaller c2)

@@ -42,8 +42,7 @@ namespace DALRORO.Profiler
     /// </summary>
     public override string ToString()
     {
-      string str = string.Format("[{0}{1}, {2}]", Name, Parameters, Handle);
-      return str;
+      return string.Format("[{0}{1}, {2}]", Name, Parameters, Handle);
     }
 
     public string XMLAttrID
@@ -51,11 +50,10 @@ namespace DALRORO.Profiler
       // Encapsulate into a single string to include escaped ' characters in method parameters
       get
       {
-        var text = string.Format("handle='{0}' name='{1}' param='{2}'",
+        return string.Format("handle='{0}' name='{1}' param='{2}'",
                                  Handle,
                                  DALRORO.Profiler.Common.ContentHelper.EscapeXml(Name),
                                  DALRORO.Profiler.Common.ContentHelper.EscapeXml(Parameters));
-        return text;
       }
     }
 

@@ -153,7 +153,7 @@ namespace DALRORO.Profiler
                             // Layout is an Int32 count followed by that many Int32 method handles,
                             // read in the reader's little-endian order; a handle outside Methods
                             // throws and gets wrapped as a parse failure.
-                            int numHideAtRuntime = (int)rd.ReadInt32();
+                            int numHideAtRuntime = rd.ReadInt32();
 
                             for (int i = 0; i < numHideAtRuntime; i++)
                             {
@@ -243,8 +243,7 @@ namespace DALRORO.Profiler
             }
             catch (Exception ex)
             {
-                var x = new RuntimeException("InitRuntimeModule failed", ex);
-                throw x;
+                throw new RuntimeException("InitRuntimeModule failed", ex);
             }
             finally
             {
@@ -264,8 +263,7 @@ namespace DALRORO.Profiler
             {
                 try
                 {
-                    string asmname = System.IO.Path.GetFileName(afn.Name);
-                    return asmname;
+                    return System.IO.Path.GetFileName(afn.Name);
                 }
                 catch { }
             }
@@ -378,19 +376,19 @@ namespace DALRORO.Profiler
                 CallStackFrame frame = new CallStackFrame();
 
                 // add information about this call to the thread's call stack
-                MethodInfo callingMethodInfo = Methods[methodHandle];
-                frame.Method = callingMethodInfo;
+                MethodInfo calledMethodInfo = Methods[methodHandle];
+                frame.Method = calledMethodInfo;
 
                 // add this thread to the set of active threads in the called method
-                lock (callingMethodInfo)
+                lock (calledMethodInfo)
                 {
                     // Records this thread as being inside the method. LeaveMethod removes one
                     // entry and checks for another to detect recursion; the list is shared between
                     // threads, hence the lock.
-                    callingMethodInfo.ActiveCalls.Insert(0, threadStack);
+                    calledMethodInfo.ActiveCalls.Insert(0, threadStack);
                 }
 
-                if (callingMethodInfo.HideAtRuntime)
+                if (calledMethodInfo.HideAtRuntime)
                 {
                     // Hidden methods nest, so this is a depth counter; statistics are only
                     // recorded while it is 0.
@@ -618,9 +616,7 @@ namespace DALRORO.Profiler
                     randomChars += legalChars[m_Randomizer.Next(legalChars.Length)];
             }
 
-            var name = string.Format("profile-{0}-{1}-{2}.{3}", ExecutableName, nowStr, randomChars, Config.Naming.ReportInfo.Extension);
-
-            return name;
+            return string.Format("profile-{0}-{1}-{2}.{3}", ExecutableName, nowStr, randomChars, Config.Naming.ReportInfo.Extension);
         }
 
 
@@ -658,7 +654,7 @@ namespace DALRORO.Profiler
         {
             // Snapshots run one at a time, so each pending filename gets its own wait loop.
             lock (s_TakeSnapshotLock)
-            { // Not really required, but goodhabits
+            { // Not really required, but good habits
 
                 // Determine if we are connected and therefore can wait for favorable termination
                 bool waitForSnapshot = Profiler.Runtime.RemoteControl.IsConnected;

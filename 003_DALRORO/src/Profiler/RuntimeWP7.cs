@@ -39,8 +39,7 @@ namespace DALRORO.Profiler
       get
       {
         var isNetCF = Environment.OSVersion.Platform == PlatformID.WinCE;
-        var folder = isNetCF ? RuntimeConfig.Instance.ReportFolderNetCF : RuntimeConfig.Instance.ReportFolderNetFull;
-        return folder;
+        return isNetCF ? RuntimeConfig.Instance.ReportFolderNetCF : RuntimeConfig.Instance.ReportFolderNetFull;
       }
     }
 
@@ -55,8 +54,7 @@ namespace DALRORO.Profiler
         Private.InitRuntimeModule(Assembly.GetCallingAssembly());
         // The app counts as profiled only when at least one method is registered; with an empty
         // list every snapshot and clear call is a logged no-op.
-        var profiled = Private.Methods.Count > 0;
-        return profiled;
+        return Private.Methods.Count > 0;
       }
     }
 
@@ -150,9 +148,7 @@ namespace DALRORO.Profiler
 
       // The parameterless overload always clears, so two snapshots in a row leave the second
       // holding only calls made in between.
-      const Boolean clear = true;
-
-      TakeProfileSnapshot(clear);
+      TakeProfileSnapshot(true);
     }
 
     /// <summary>
@@ -175,9 +171,7 @@ namespace DALRORO.Profiler
     {
       Private.InitRuntimeModule(Assembly.GetCallingAssembly());
 
-      const Boolean clear = true;
-
-      TakeProfileSnapshot(filename, clear);
+      TakeProfileSnapshot(filename, true);
     }
 
     /// <summary>
@@ -226,7 +220,7 @@ namespace DALRORO.Profiler
       {
         // The start tick is kept so that the time spent building the report can be removed from
         // open frames in the finally block.
-        var sw = HiResTimer.TickCount;
+        var startTick = HiResTimer.TickCount;
         try
         {
           LockAllMethods();
@@ -291,23 +285,20 @@ namespace DALRORO.Profiler
           {
             var content = sb.ToString();
 
+            try
             {
-              var fn = filename;
+              RuntimeLogger.Log.Info("TakeProfileSnapshot report saved to {0}", filename);
+            }
+            catch (Exception ex)
+            {
               try
               {
-                RuntimeLogger.Log.Info("TakeProfileSnapshot report saved to {0}", fn);
+                var msg = String.Format("TakeProfileSnapshot: Error writing report file {0}", filename);
+                RuntimeLogger.Log.Exception(msg, ex);
               }
-              catch (Exception ex)
+              catch
               {
-                try
-                {
-                  var msg = String.Format("TakeProfileSnapshot: Error writing report file {0}", fn);
-                  RuntimeLogger.Log.Exception(msg, ex);
-                }
-                catch
-                {
-                  RuntimeLogger.Log.Exception("TakeProfileSnapshot: Error writing report file", ex);
-                }
+                RuntimeLogger.Log.Exception("TakeProfileSnapshot: Error writing report file", ex);
               }
             }
 
@@ -325,18 +316,17 @@ namespace DALRORO.Profiler
           try
           {
             // shift all enter times with 'elapsed' to fix incorrect self counter
-            var info = Private.s_ThreadCallStack;
-            if (info != null)
+            var threadStack = Private.s_ThreadCallStack;
+            if (threadStack != null)
             {
               // Example: a snapshot that took 40 ticks moves each open frame's StartTick forward
               // by 40, so the time spent reporting is not charged to those methods.
-              var shiftTicks = HiResTimer.TickCount - sw;
+              var shiftTicks = HiResTimer.TickCount - startTick;
               // Only the calling thread's stack is shifted; frames on other threads keep their
               // start ticks.
-              var array = info.CallStack.ToArray();
-              foreach (var t in array)
+              foreach (var frame in threadStack.CallStack.ToArray())
               {
-                t.StartTick += shiftTicks;
+                frame.StartTick += shiftTicks;
               }
             }
 
@@ -368,21 +358,20 @@ namespace DALRORO.Profiler
 
         // clear stats
         // can't clear active calls since threads are running, but clear the call stacks which may be inconsistent after clear
-        var allCallers = new Dictionary<ThreadCallStack, ThreadCallStack>();
+        var activeCallStacks = new Dictionary<ThreadCallStack, ThreadCallStack>();
         foreach (var method in Private.Methods)
         {
           method.ClearProfileStatus();
-          foreach (var caller in method.ActiveCalls)
+          foreach (var callStack in method.ActiveCalls)
           {
-            allCallers[caller] = caller;
+            activeCallStacks[callStack] = callStack;
           }
         }
 
         // clear all call stack counters
-        foreach (var caller in allCallers.Values)
+        foreach (var callStack in activeCallStacks.Values)
         {
-          var stack = caller.CallStack.ToArray();
-          foreach (var frame in stack)
+          foreach (var frame in callStack.CallStack.ToArray())
           {
             // Only child time is reset; call counts held by ActiveCalls cannot be cleared while
             // threads are still running.

@@ -51,8 +51,7 @@ namespace DALRORO.Profiler.RemoteControl
             string formattedMessage = DALRORO.Profiler.Common.ContentHelper.EscapeXml(message);
             string xmlMessage = String.Format("<message type='{0}'>{1}</message>", type, formattedMessage);
 
-            byte[] content = Encoding.UTF8.GetBytes(xmlMessage);
-            return content;
+            return Encoding.UTF8.GetBytes(xmlMessage);
         }
     }
 
@@ -99,8 +98,8 @@ namespace DALRORO.Profiler.RemoteControl
         /// Milliseconds. A dequeue that comes back empty after 2000 ms lets the sender loop
         /// re-check m_running.
         /// </summary>
-        int s_OutgoingMessageQueueDequeueTimeout = 2000;
-        int s_OutgoingMessageQueueRetryInterval = 1000;
+        int m_OutgoingMessageQueueDequeueTimeout = 2000;
+        int m_OutgoingMessageQueueRetryInterval = 1000;
 
         BlockingQueue<PushedContent> m_OutgoingMessageQueue = new BlockingQueue<PushedContent>();
 
@@ -189,13 +188,13 @@ namespace DALRORO.Profiler.RemoteControl
             // then ends by timeout.
             while (m_running)
             {
-                PushedContent itemToTransmit = m_OutgoingMessageQueue.Dequeue(s_OutgoingMessageQueueDequeueTimeout);
+                PushedContent itemToTransmit = m_OutgoingMessageQueue.Dequeue(m_OutgoingMessageQueueDequeueTimeout);
 
                 if (itemToTransmit == null)
                 { // Dequeue timed out. Do regular checks...
 
                     if (m_running)
-                        Thread.Sleep(s_OutgoingMessageQueueRetryInterval);
+                        Thread.Sleep(m_OutgoingMessageQueueRetryInterval);
 
                     continue; // do "outer" while-loop check
                 }
@@ -218,7 +217,7 @@ namespace DALRORO.Profiler.RemoteControl
                     // retrying the same message instead of dropping it.
                     if (addressSafe == null)
                     {
-                        Thread.Sleep(s_OutgoingMessageQueueRetryInterval);
+                        Thread.Sleep(m_OutgoingMessageQueueRetryInterval);
                         continue; // continue inner loop.
                     }
                     //else: Try sending
@@ -240,7 +239,7 @@ namespace DALRORO.Profiler.RemoteControl
                         //No-op except: Avoid aggressive looping if there is wrong with the connection
                     }
 
-                    Thread.Sleep(s_OutgoingMessageQueueRetryInterval); // Something went wrong - wait a little and retry same message
+                    Thread.Sleep(m_OutgoingMessageQueueRetryInterval); // Something went wrong - wait a little and retry same message
                 }
             } // while(m_running)
 
@@ -304,13 +303,11 @@ namespace DALRORO.Profiler.RemoteControl
         /// </summary>
         internal static IRemoteControl CreateRemoteControl()
         {
-            var rcc = new RemoteControlClientImpl()
+            return new RemoteControlClientImpl()
             {
                 ServerPort = DALRORO.Profiler.RuntimeConfig.Instance.ServerControlPort,
                 ServerHost = DALRORO.Profiler.RuntimeConfig.Instance.ServerControlHost
             };
-
-            return rcc;
         }
     }
 }

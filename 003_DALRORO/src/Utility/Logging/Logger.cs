@@ -68,8 +68,7 @@ namespace DALRORO.Utility.Logging
     {
       var sb = new StringBuilder();
       sb.Append(m_zone).Append(@": ").Append(message);
-      var txt = sb.ToString();
-      m_logObserver.RaiseLogEvent(level, txt);
+      m_logObserver.RaiseLogEvent(level, sb.ToString());
     }
     #endregion
 

@@ -36,8 +36,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Client
     {
       WebHeaderCollection headers;
       byte[] content;
-      var result = Get(addr, url, out headers, out content);
-      return result;
+      return Get(addr, url, out headers, out content);
     }
 
     public HttpStatusCode Get(HttpAddress addr, string url, out WebHeaderCollection headers, out byte[] content)

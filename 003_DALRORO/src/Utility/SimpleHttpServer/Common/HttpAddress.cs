@@ -37,11 +37,9 @@ namespace DALRORO.Utility.SimpleHttpServer.Common
 
 		public override string ToString()
 		{
-			var s = String.Format("{0}:{1}",
+			return String.Format("{0}:{1}",
 				Host ?? "(nohost)",
 				Port);
-			
-			return s;
 		}
 	}
 }

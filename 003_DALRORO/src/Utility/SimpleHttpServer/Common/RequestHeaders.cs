@@ -113,10 +113,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Common
 		{
 			get
 			{
-				bool result =
-					(this.Connection.ToLower() == "close");
-
-				return result;
+				return this.Connection.ToLower() == "close";
 			}
 		}
 	}

@@ -8,10 +8,8 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
 		public static string FormatRFC1123Date(DateTime t)
 		{
 			// "r" labels the time GMT without converting it.
-			string ret = t.ToUniversalTime().ToString("r",
+			return t.ToUniversalTime().ToString("r",
 				CultureInfo.InvariantCulture);
-
-			return ret;
 		}
 	}
 }

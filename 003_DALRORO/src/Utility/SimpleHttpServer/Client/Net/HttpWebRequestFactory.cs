@@ -8,8 +8,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
     {
       // The wrapper turns Silverlight's Begin/End calls into blocking calls, so these requests
       // must not be made on the UI thread.
-      var req = new HttpWebRequestWrapper(WebRequest.Create(url) as HttpWebRequest);
-      return req;
+      return new HttpWebRequestWrapper(WebRequest.Create(url) as HttpWebRequest);
     }
   }
 }

@@ -195,8 +195,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
           throw exception;
         }
 
-        var response2 = new HttpWebResponseWrapper(response);
-        return response2;
+        return new HttpWebResponseWrapper(response);
       }
     }
     #endregion
