@@ -196,11 +196,11 @@ namespace DALRORO.Profiler
                 // Decode method-names.
                 try
                 {
-                    Decoder encoded = new Decoder();
+                    Decoder decoder = new Decoder();
                     // OnNameDecoded expects fragments in groups of three, so if the decoder emits
                     // a count that is not a multiple of three, the leftover fragments stay in the
                     // buffer.
-                    encoded.Decode(bytes, OnNameDecoded);
+                    decoder.Decode(bytes, OnNameDecoded);
                 }
                 catch (Exception ex)
                 {
@@ -326,11 +326,7 @@ namespace DALRORO.Profiler
                 if (!m_IsRuntimeModuleInitialized)
                 {
                     // Use the statically initialized methods array as a singleton lock.
-                    IList<MethodInfo> lockMethods;
-                    // The lock object is captured in a local so that Exit releases exactly the
-                    // object that Enter acquired.
-                    Monitor.Enter(lockMethods = Methods);
-                    try
+                    lock (Methods)
                     {
                         // Recheck condition once in lock.
                         if (!m_IsRuntimeModuleInitialized)
@@ -344,10 +340,6 @@ namespace DALRORO.Profiler
                             // never attempted twice.
                             m_IsRuntimeModuleInitialized = true;
                         }
-                    }
-                    finally
-                    {
-                        Monitor.Exit(lockMethods);
                     }
                 }
 
@@ -413,14 +405,14 @@ namespace DALRORO.Profiler
                 Stack<CallStackInfo> stack = callstack.CallStack;
                 // The Pop must match the Push done in EnterMethod; an unbalanced Leave on an empty
                 // stack throws InvalidOperationException, which is ignored below.
-                CallStackInfo callerinfo = stack.Pop();
-                MethodInfo method = callerinfo.Method;
+                CallStackInfo info = stack.Pop();
+                MethodInfo method = info.Method;
 
                 // Are we hiding the time spent in this method call at runtime?
                 if (callstack.HideAtRuntimeLevel == 0)
                 {
                     // Calculate the time spent in this method call.
-                    int elapsed = tickLeave - callerinfo.Tick;
+                    int elapsed = tickLeave - info.Tick;
 
                     // Get the calling method of the current one.
                     MethodInfo caller = stack.Peek().Method;
@@ -465,9 +457,7 @@ namespace DALRORO.Profiler
                 if (!m_IsRuntimeModuleInitialized)
                 {
                     // Use the statically initialized methods array as a singleton lock.
-                    IList<MethodInfo> lockMethods;
-                    Monitor.Enter(lockMethods = Methods);
-                    try
+                    lock (Methods)
                     {
                         // Recheck condition once in lock.
                         if (!m_IsRuntimeModuleInitialized)
@@ -475,10 +465,6 @@ namespace DALRORO.Profiler
                             InitRuntimeModule(System.Reflection.Assembly.GetCallingAssembly().ManifestModule.Name);
                             m_IsRuntimeModuleInitialized = true;
                         }
-                    }
-                    finally
-                    {
-                        Monitor.Exit(lockMethods);
                     }
                 }
 
@@ -542,8 +528,7 @@ namespace DALRORO.Profiler
                 // The device name can contain characters that are not valid in file name. We therefore
                 // don't use it in the filename.
 
-                string reportFilename = string.Format("profile-{0}-{1}.{2}", ExecutableName, timestamp, Naming.ReportInfo.Extension);
-                return reportFilename;
+                return string.Format("profile-{0}-{1}.{2}", ExecutableName, timestamp, Naming.ReportInfo.Extension);
             }
         }
 
@@ -571,7 +556,7 @@ namespace DALRORO.Profiler
             {
                 // Is anyone connected to the runtime control server?
                 // If so, we wait for the snapshot to complete asynchronously.
-                bool customerStop = Runtime.AppServer.OpenSessionCount > 0;
+                bool waitForSnapshot = Runtime.AppServer.OpenSessionCount > 0;
 
                 string filename = GenerateUniqueReportFilename();
                 string origin = snapshot.ToString();
@@ -586,7 +571,7 @@ namespace DALRORO.Profiler
                 // While a control session is open, its completion is polled for up to 20 × 200 ms;
                 // if it takes longer, the snapshot is logged as ok=False and the method returns
                 // anyway.
-                if (customerStop)
+                if (waitForSnapshot)
                 {
                     // Wait for TakeProfileSnapshot to complete asynchronously up to 4 sec.
                     for (i = 0; i < s_TakeSnapshotMaxWait /s_TakeSnapshotWaitInterval; i++)
@@ -611,7 +596,7 @@ namespace DALRORO.Profiler
                 lock (s_TakeSnapshotPending)
                     ok = !s_TakeSnapshotPending.Contains(filename);
                 RuntimeLogger.Log.Info("TakeSnapshot completed, origin={0} ok={1} wait={2} filename={3}",
-                    origin, ok, customerStop, filename);
+                    origin, ok, waitForSnapshot, filename);
             }
         }
 
