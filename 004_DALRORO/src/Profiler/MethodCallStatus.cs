@@ -47,8 +47,7 @@ namespace DALRORO.Profiler
         {
             // Subtracting is used for descending order, for example 50 - 80 = -30 puts c1 with 80
             // first. Very large opposite values could overflow.
-            int r = c2.Elapsed - c1.Elapsed;
-            return r;
+            return c2.Elapsed - c1.Elapsed;
         }
 
         /// <summary>
@@ -56,11 +55,9 @@ namespace DALRORO.Profiler
         /// </summary>
         public String FormatStatusAttr(MethodInfo method)
         {
-            string r = "calls='{0}' totaltime='{1}' handle='{2}' name='{3}'";
             // The name comes from NameXMLSafe because it is inserted inside single-quoted
             // attribute values.
-            string result = String.Format(r, Calls, Elapsed, method.Handle, method.NameXMLSafe);
-            return result;
+            return String.Format("calls='{0}' totaltime='{1}' handle='{2}' name='{3}'", Calls, Elapsed, method.Handle, method.NameXMLSafe);
         }
     }
 }

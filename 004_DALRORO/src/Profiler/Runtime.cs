@@ -40,9 +40,7 @@ namespace DALRORO.Profiler
                 // The WinCE platform is taken to mean the Compact Framework. The folder is
                 // returned as configured, with no placeholder expansion here.
                 bool isCfNet = Environment.OSVersion.Platform == PlatformID.WinCE;
-                string folder = isCfNet ? RuntimeConfig.Instance.ReportFolderNetCF : RuntimeConfig.Instance.ReportFolderNetFull;
-
-                return folder;
+                return isCfNet ? RuntimeConfig.Instance.ReportFolderNetCF : RuntimeConfig.Instance.ReportFolderNetFull;
             }
         }
         /// <summary>
@@ -307,15 +305,15 @@ namespace DALRORO.Profiler
                 {
                     try
                     {
-                        // Before releasing the locks, add the pause time to the initial robject
+                        // Before releasing the locks, add the pause time to the start tick of each open call
 
                         // Get pause time
                         pauseTime = HiResTimer.TickCount - startTime;
 
-                        // Get the top level robject for this thread
+                        // Get the call stack of this thread
                         ThreadCallStack tcs = Thread.GetData(Private.ThreadCallStack) as ThreadCallStack;
 
-                        // Push every robject in the stack up in time by pauseTime, effectively removing the record elapsed
+                        // Push every entry in the stack up in time by pauseTime, effectively removing the record elapsed
                         // from the result in hindsight.
                         if (tcs != null)
                         {

@@ -15,8 +15,7 @@ namespace DALRORO.Profiler.Config
         {
             int r;
 
-            int ownCount = Count;
-            r = ownCount.CompareTo(other.Count);
+            r = Count.CompareTo(other.Count);
             if (r != 0)
             {
                 return r;
@@ -57,8 +56,7 @@ namespace DALRORO.Profiler.Config
                 return base.Equals(obj);
             }
             ExcludeFileList other = obj as ExcludeFileList;
-            bool r = this.CompareTo(other) == 0;
-            return r;
+            return this.CompareTo(other) == 0;
         }
 
         public ExcludeFileList Clone()

@@ -32,8 +32,7 @@ namespace DALRORO.Profiler.Config
         {
             int r;
 
-            int ownCount = Count;
-            r = ownCount.CompareTo(other.Count);
+            r = Count.CompareTo(other.Count);
             if (r != 0)
             {
                 return r;
@@ -74,8 +73,7 @@ namespace DALRORO.Profiler.Config
                 return base.Equals(obj);
             }
             SigningSettingList other = obj as SigningSettingList;
-            bool r = this.CompareTo(other) == 0;
-            return r;
+            return this.CompareTo(other) == 0;
         }
 
         public override int GetHashCode()

@@ -17,8 +17,7 @@ namespace DALRORO.Utility.SimpleHttpServer
         {
 			// NOTE: HttpHeaders RFC1123 format requires invariant culture with English date/time, sigh...
 			// "r" labels the time GMT without converting it.
-			string result = t.ToUniversalTime().ToString("r", CultureInfo.InvariantCulture);
-			return result;
+			return t.ToUniversalTime().ToString("r", CultureInfo.InvariantCulture);
         }
     }
 

@@ -172,8 +172,7 @@ namespace DALRORO.Utility.SimpleHttpServer
         // ------------------------------------------------------------------------
         public bool SendResponse(HttpStatusCode status)
         {
-            bool result = SendResponse(status, null);
-            return result;
+            return SendResponse(status, null);
         }
 
         // ------------------------------------------------------------------------
@@ -181,8 +180,7 @@ namespace DALRORO.Utility.SimpleHttpServer
         {
             IResponseHeaders headers = new ResponseHeaders();
             byte[] content = message != null ? Encoding.UTF8.GetBytes(message) : null;
-            bool result = SendResponse(status, headers, content);
-            return result;
+            return SendResponse(status, headers, content);
         }
 
         // ------------------------------------------------------------------------
@@ -245,8 +243,7 @@ namespace DALRORO.Utility.SimpleHttpServer
                 }
             }
 
-            string result = sb.ToString();
-            return result;
+            return sb.ToString();
         }
     }
 }

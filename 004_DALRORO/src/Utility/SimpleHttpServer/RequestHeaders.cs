@@ -120,8 +120,7 @@ namespace DALRORO.Utility.SimpleHttpServer
         {
             get
             {
-                bool result = Connection.ToLower() == "close";
-                return result;
+                return Connection.ToLower() == "close";
             }
         }
     }
