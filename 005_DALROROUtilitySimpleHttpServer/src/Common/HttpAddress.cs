@@ -35,8 +35,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Common
 
         public override string ToString()
         {
-            string ret = string.Format("{0}:{1}", Host ?? "(nohost)", Port);
-            return ret;
+            return string.Format("{0}:{1}", Host ?? "(nohost)", Port);
         }
     }
 }

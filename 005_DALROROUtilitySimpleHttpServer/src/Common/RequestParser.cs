@@ -37,7 +37,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Common
 
         private static string ReadLine(Stream stream)
         {            
-            IList<byte> l = new List<byte>(100);
+            IList<byte> bytes = new List<byte>(100);
             while (true)
             {
                 int bi = stream.ReadByte();
@@ -53,10 +53,10 @@ namespace DALRORO.Utility.SimpleHttpServer.Common
                 {
                     continue;
                 }
-                l.Add(Convert.ToByte(bi));
+                bytes.Add(Convert.ToByte(bi));
             }
-            byte[] lineBytes = new byte[l.Count];
-            l.CopyTo(lineBytes, 0);
+            byte[] lineBytes = new byte[bytes.Count];
+            bytes.CopyTo(lineBytes, 0);
             string line = Encoding.ASCII.GetString(lineBytes, 0, lineBytes.Length);
             return line;
         }

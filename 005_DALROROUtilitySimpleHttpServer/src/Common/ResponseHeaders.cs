@@ -5,7 +5,7 @@ using DALRORO.Utility.SimpleHttpServer.Helpers;
 
 namespace DALRORO.Utility.SimpleHttpServer.Common
 {
-    internal class ResponseHeaders : HttpHeaders, IResponseHeaders, IDictionary<string, string>, ICollection<KeyValuePair<string, string>>, IEnumerable<KeyValuePair<string, string>>
+    internal class ResponseHeaders : HttpHeaders, IResponseHeaders
     {
         public ResponseHeaders()
         {

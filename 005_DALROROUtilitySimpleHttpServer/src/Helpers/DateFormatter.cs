@@ -8,8 +8,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
         public static string FormatRFC1123Date(DateTime t)
         {
             // "r" labels the time GMT without converting it.
-            string ret = t.ToUniversalTime().ToString("r", CultureInfo.InvariantCulture);
-            return ret;
+            return t.ToUniversalTime().ToString("r", CultureInfo.InvariantCulture);
         }
     }
 }

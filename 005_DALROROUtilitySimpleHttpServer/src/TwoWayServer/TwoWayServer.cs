@@ -127,8 +127,7 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayServer
                 {
                     contentQueue[url] = pbq.AllocateQueue();
                 }
-                BlockingQueue<PushedContent> ret = contentQueue[url];
-                return ret;
+                return contentQueue[url];
             }
         }
 
@@ -140,8 +139,7 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayServer
                 {
                     m_PushedContentMap[url] = new PushedContentQueue();
                 }
-                PushedContentQueue ret = m_PushedContentMap[url];
-                return ret;
+                return m_PushedContentMap[url];
             }
         }
 

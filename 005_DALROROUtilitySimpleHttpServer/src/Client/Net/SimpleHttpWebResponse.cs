@@ -92,7 +92,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
                 {
                     byte[] lineBytes = new byte[m_ParseInputBuffer.Count];
                     m_ParseInputBuffer.CopyTo(lineBytes, 0);
-                    string line = Encoding.UTF8.GetString(lineBytes, 0, lineBytes.Length).TrimEnd(new char[0]);
+                    string line = Encoding.UTF8.GetString(lineBytes, 0, lineBytes.Length).TrimEnd();
                     m_ParseInputBuffer.Clear();
                     switch (m_ParseState)
                     {
