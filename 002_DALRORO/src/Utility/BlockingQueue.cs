@@ -39,8 +39,7 @@ namespace DALRORO.Utility
         /// <returns>The object on te front of the queue</returns>
         public T Dequeue()
         {
-            // A timeout of -1 waits with no time limit.
-            return Dequeue(-1);
+            return Dequeue(Timeout.Infinite);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
         /// </summary>
         public T Dequeue()
         {
-            return Dequeue(-1);
+            return Dequeue(Timeout.Infinite);
         }
 
         /// <summary>

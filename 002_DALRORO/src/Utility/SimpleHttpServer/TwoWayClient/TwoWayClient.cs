@@ -18,7 +18,7 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayClient
 		}
 
 		private const int s_defaultConnectRetryInterval = 2 * 1000; // 2 seconds
-		private const int s_defaultObserveTimeout = -1; // infinite
+		private const int s_defaultObserveTimeout = Timeout.Infinite;
 
 		private int m_addressFreshness;
 
