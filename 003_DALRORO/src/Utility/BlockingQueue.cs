@@ -37,7 +37,7 @@ namespace DALRORO.Utility
         /// <returns>The object that is removed from the beginning of the queue.</returns>
         new public T Dequeue()
         {
-            return Dequeue(-1);
+            return Dequeue(Timeout.Infinite);
         }
 
         /// <summary>

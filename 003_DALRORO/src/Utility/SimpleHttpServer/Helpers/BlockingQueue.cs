@@ -20,7 +20,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Helpers
 
 		public T Dequeue()
 		{
-			return Dequeue(-1);
+			return Dequeue(Timeout.Infinite);
 		}
 
 		public T Dequeue(int timeout)

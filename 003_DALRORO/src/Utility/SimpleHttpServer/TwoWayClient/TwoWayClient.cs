@@ -12,7 +12,7 @@ namespace DALRORO.Utility.SimpleHttpServer.TwoWayClient
 		: HttpClient, ITwoWayClient
 	{
 		private const int s_defaultConnectRetryInterval = 2000; //ms
-		private const int s_defaultObserveTimeout = -1; // Infinite
+		private const int s_defaultObserveTimeout = Timeout.Infinite;
 
 		private int m_addressFreshness;
 		private HttpAddress m_address;
