@@ -26,7 +26,7 @@ namespace DALRORO.Utility
 
 		public T Dequeue()
 		{
-			return Dequeue(-1);
+			return Dequeue(Timeout.Infinite);
 		}
 
 		public T Dequeue(int timeout)
