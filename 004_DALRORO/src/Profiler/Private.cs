@@ -31,9 +31,9 @@ namespace DALRORO.Profiler
          */
 
         /// <summary>
-        /// Thread call stack.
+        /// Thread data slot holding each thread's call stack.
         /// </summary>
-        internal static LocalDataStoreSlot ThreadCallStack = Thread.AllocateDataSlot();
+        internal static LocalDataStoreSlot ThreadCallStackSlot = Thread.AllocateDataSlot();
 
         // Keep track of the profiled methods.
         // Provide the initial capacity for the list in order to avoid to many reallocations and memory copies.
@@ -344,12 +344,12 @@ namespace DALRORO.Profiler
                 }
 
                 // Getting call-stack record for the current thread.
-                ThreadCallStack callstack = Thread.GetData(ThreadCallStack) as ThreadCallStack;
+                ThreadCallStack callstack = Thread.GetData(ThreadCallStackSlot) as ThreadCallStack;
                 // This is the first profiled call on this thread, so it gets a new stack.
                 if (callstack == null)
                 {
                     callstack = new ThreadCallStack();
-                    Thread.SetData(ThreadCallStack, callstack);
+                    Thread.SetData(ThreadCallStackSlot, callstack);
 
                     // Push a root caller on the logical callstack.
                     CallStackInfo info_root;
@@ -400,7 +400,7 @@ namespace DALRORO.Profiler
             try
             {
                 // Ask profiler about current thread's call-stack call.
-                ThreadCallStack callstack = Thread.GetData(ThreadCallStack) as ThreadCallStack;
+                ThreadCallStack callstack = Thread.GetData(ThreadCallStackSlot) as ThreadCallStack;
 
                 Stack<CallStackInfo> stack = callstack.CallStack;
                 // The Pop must match the Push done in EnterMethod; an unbalanced Leave on an empty
@@ -469,11 +469,11 @@ namespace DALRORO.Profiler
                 }
 
                 // Getting call-stack record for the current thread.
-                ThreadCallStack callstack = Thread.GetData(ThreadCallStack) as ThreadCallStack;
+                ThreadCallStack callstack = Thread.GetData(ThreadCallStackSlot) as ThreadCallStack;
                 if (callstack == null)
                 {
                     callstack = new ThreadCallStack();
-                    Thread.SetData(ThreadCallStack, callstack);
+                    Thread.SetData(ThreadCallStackSlot, callstack);
 
                     // Push a root caller on the logical callstack.
                     CallStackInfo info;

@@ -311,7 +311,7 @@ namespace DALRORO.Profiler
                         pauseTime = HiResTimer.TickCount - startTime;
 
                         // Get the call stack of this thread
-                        ThreadCallStack tcs = Thread.GetData(Private.ThreadCallStack) as ThreadCallStack;
+                        ThreadCallStack tcs = Thread.GetData(Private.ThreadCallStackSlot) as ThreadCallStack;
 
                         // Push every entry in the stack up in time by pauseTime, effectively removing the record elapsed
                         // from the result in hindsight.
