@@ -116,19 +116,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
           }
         }, null);
 
-        evt.WaitOne(m_timeout);
-        bool signalled;
-        // Set after the wait, so a callback that comes later skips the event, which may already be
-        // disposed.
-        lock (evt)
-        {
-          completed = true;
-          signalled = evt.WaitOne(0);
-        }
-        if (!signalled)
-        {
-          throw new WebException("Timeout", WebExceptionStatus.Timeout);
-        }
+        EndWait(evt, ref completed);
         if (exception != null)
         {
           // Rethrowing with throw replaces the stack trace with this location.
@@ -179,17 +167,7 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
           }
         }, null);
 
-        evt.WaitOne(m_timeout);
-        bool signalled;
-        lock (evt)
-        {
-          completed = true;
-          signalled = evt.WaitOne(0);
-        }
-        if (!signalled)
-        {
-          throw new WebException("Timeout", WebExceptionStatus.Timeout);
-        }
+        EndWait(evt, ref completed);
         if (exception != null)
         {
           throw exception;
@@ -199,5 +177,25 @@ namespace DALRORO.Utility.SimpleHttpServer.Client.Net
       }
     }
     #endregion
+
+    /// <summary>
+    /// Waits up to the timeout for the callback's signal. completed is set after the wait, under
+    /// the lock the callback takes, so a callback that comes later skips the event, which may
+    /// already be disposed. Throws WebException when no signal came in time.
+    /// </summary>
+    private void EndWait(ManualResetEvent evt, ref bool completed)
+    {
+      evt.WaitOne(m_timeout);
+      bool signalled;
+      lock (evt)
+      {
+        completed = true;
+        signalled = evt.WaitOne(0);
+      }
+      if (!signalled)
+      {
+        throw new WebException("Timeout", WebExceptionStatus.Timeout);
+      }
+    }
   }
 }
